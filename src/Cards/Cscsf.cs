@@ -17,7 +17,6 @@ using STS2RitsuLib.Scaffolding.Content;
 using STS2RitsuLib.Utils;
 using EVREVEL.Scripts.DynamicVars;
 using EVREVEL.Scripts.Keywords;
-using EVREVEL.Scripts.Models.Characters;
 using EVREVEL.Scripts.Pools;
 using EVREVEL.Scripts.Powers;
 using MegaCrit.Sts2.Core.Models;

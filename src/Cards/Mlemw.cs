@@ -14,6 +14,7 @@ using MegaCrit.Sts2.Core.Bindings.MegaSpine;
 using MegaCrit.Sts2.Core.Nodes.Vfx;
 using MegaCrit.Sts2.Core.Nodes.Rooms;
 using EVREVEL.Scripts.DynamicVars;
+using EVREVEL.Scripts.Keywords;
 using EVREVEL.Scripts.Pools;
 using EVREVEL.Scripts.Powers;
 using STS2RitsuLib.Interop.AutoRegistration;
@@ -48,7 +49,7 @@ namespace EVREVEL.Scripts.Cards
 
         public override IEnumerable<CardKeyword> CanonicalKeywords =>
         [
-            Keywords.MyKeywords.Yqtx,
+            MyKeywords.Yqtx,
         ];
 
         protected override IEnumerable<IHoverTip> AdditionalHoverTips =>

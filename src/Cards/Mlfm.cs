@@ -1,7 +1,6 @@
 using System.Linq;
 using System.Threading.Tasks;
 using Godot;
-using EVREVEL.Scripts.Characters;
 using EVREVEL.Scripts.DynamicVars;
 using EVREVEL.Scripts.Keywords;
 using EVREVEL.Scripts.Pools;

@@ -1,4 +1,3 @@
-using EVREVEL.Scripts.Characters;
 using EVREVEL.Scripts.Pools;
 using EVREVEL.Scripts.Powers;
 using MegaCrit.Sts2.Core.Commands;

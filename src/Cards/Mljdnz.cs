@@ -21,8 +21,6 @@ using MegaCrit.Sts2.Core.ValueProps;
 using MegaCrit.Sts2.Core.Nodes.Vfx;
 using MegaCrit.Sts2.Core.Nodes.Audio;
 using MegaCrit.Sts2.Core.Helpers;
-using EVREVEL.Scripts.Actions;
-using EVREVEL.Scripts.Cards.Abstract;
 using EVREVEL.Scripts.DynamicVars;
 using EVREVEL.Scripts.Keywords;
 using EVREVEL.Scripts.Powers;
@@ -30,7 +28,6 @@ using STS2RitsuLib.Interop.AutoRegistration;
 using STS2RitsuLib.Scaffolding.Content;
 using EVREVEL.Scripts.Pools;
 using STS2RitsuLib.Cards.DynamicVars;
-using EVREVEL.Scripts.Characters;
 using EVREVEL.Scripts.Timeline;
 
 namespace EVREVEL.Scripts.Cards;

@@ -22,7 +22,6 @@ using EVREVEL.Scripts.Keywords;
 using EVREVEL.Scripts.Pools;
 using EVREVEL.Scripts.Timeline;
 using Godot;
-using GodotPlugins.Game;
 using MegaCrit.Sts2.Core.Audio;
 
 namespace EVREVEL.Scripts.Cards;

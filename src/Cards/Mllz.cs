@@ -33,7 +33,7 @@ public class Mllz : ModCardTemplate
     private const int BaseMaxExtraHits = 4;
     private const int UpgradedMaxExtraHits = 6;
 
-    protected override IEnumerable<DynamicVar> CanonicalVars => new[]
+    protected override IEnumerable<DynamicVar> CanonicalVars => new DynamicVar[]
     {
         new DamageVar(8m, DamageProps.card),
 

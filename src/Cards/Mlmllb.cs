@@ -14,7 +14,6 @@ using MegaCrit.Sts2.Core.Nodes.Rooms;
 using MegaCrit.Sts2.Core.Nodes.Screens;
 using MegaCrit.Sts2.Core.Nodes.Vfx;
 using MegaCrit.Sts2.Core.ValueProps;
-using EVREVEL.Scripts.Character;
 using EVREVEL.Scripts.Keywords;
 using Godot;
 using EVREVEL.Scripts.Pools;

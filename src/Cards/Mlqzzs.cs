@@ -27,7 +27,6 @@ using MegaCrit.Sts2.Core.ValueProps;
 using EVREVEL.Scripts.Powers;
 using EVREVEL.Scripts.Pools;
 using EVREVEL.Scripts.Timeline;
-using EVREVEL.Scripts.Commands;
 using System.Threading.Tasks;
 using EVREVEL.Scripts.Keywords;
 using CalculationBaseVar = MegaCrit.Sts2.Core.Localization.DynamicVars.CalculationBaseVar;

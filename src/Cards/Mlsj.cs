@@ -22,7 +22,6 @@ using STS2RitsuLib.Scaffolding.Content;
 using STS2RitsuLib.Models;
 using STS2RitsuLib.Assets;
 using EVREVEL.Scripts.Relics;
-using EVREVEL.Scripts.Characters;
 using Godot;
 
 

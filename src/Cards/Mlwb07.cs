@@ -12,7 +12,7 @@ using MegaCrit.Sts2.Core.HoverTips;
 using MegaCrit.Sts2.Core.Localization.DynamicVars;
 using MegaCrit.Sts2.Core.Models;
 using MegaCrit.Sts2.Core.Models.Cards;
-using MegaCrit.Sts2.Core.Models.Monsters.KnowledgeDemon;
+using MegaCrit.Sts2.Core.Models.Monsters;
 using MegaCrit.Sts2.Core.Models.Powers;
 using MegaCrit.Sts2.Core.Models.Potions;
 using MegaCrit.Sts2.Core.ValueProps;
@@ -24,7 +24,7 @@ namespace EVREVEL.Scripts.Cards;
 /// 被选择时：随机获得一个药水，将1张【Mlcsyq2】加入手牌
 /// </summary>
 [RegisterCard(typeof(EvrevelCardPool))]
-public class Mlwb07 : ModCardTemplate, IChoosable
+public class Mlwb07 : ModCardTemplate, KnowledgeDemon.IChoosable
 {
     /// <summary>
     /// Status card with no upgrade path; a max level of 0 keeps upgrade effects from reaching it.

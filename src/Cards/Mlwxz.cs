@@ -12,6 +12,7 @@ using MegaCrit.Sts2.Core.Nodes.Combat;
 using MegaCrit.Sts2.Core.Nodes.Rooms;
 using MegaCrit.Sts2.Core.Nodes.Vfx;
 using MegaCrit.Sts2.Core.ValueProps;
+using EVREVEL.Scripts.Keywords;
 using EVREVEL.Scripts.Pools;
 using EVREVEL.Scripts.Powers;
 using STS2RitsuLib.Interop.AutoRegistration;
@@ -36,7 +37,7 @@ public class Mlwxz : ModCardTemplate
     private const TargetType targetType = TargetType.AnyEnemy;
     private const bool shouldShowInCardLibrary = true;
 
-    public override IEnumerable<CardKeyword> CanonicalKeywords => [Keywords.MyKeywords.Mlfl];
+    public override IEnumerable<CardKeyword> CanonicalKeywords => [MyKeywords.Mlfl];
     protected override IEnumerable<IHoverTip> AdditionalHoverTips => [HoverTipFactory.FromPower<Mllxnl>()];
 
     private const int BaseDamage = 7;

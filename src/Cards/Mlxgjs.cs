@@ -9,6 +9,7 @@ using MegaCrit.Sts2.Core.HoverTips;
 using MegaCrit.Sts2.Core.Localization.DynamicVars;
 using MegaCrit.Sts2.Core.Models;
 using MegaCrit.Sts2.Core.Nodes.Rooms;
+using EVREVEL.Scripts.Keywords;
 using EVREVEL.Scripts.Pools;
 using EVREVEL.Scripts.Powers;
 using STS2RitsuLib.Interop.AutoRegistration;
@@ -36,7 +37,7 @@ public class Mlxgjs : ModCardTemplate
     /// </summary>
     protected override IEnumerable<DynamicVar> CanonicalVars => [new PowerVar<Mlwxjynl>(_applyAmount)];
     
-    public override IEnumerable<CardKeyword> CanonicalKeywords => [Keywords.MyKeywords.Mlfl, Keywords.MyKeywords.MlJx];
+    public override IEnumerable<CardKeyword> CanonicalKeywords => [MyKeywords.Mlfl, MyKeywords.MlJx];
 
     protected override IEnumerable<IHoverTip> AdditionalHoverTips => [
         HoverTipFactory.FromPower<Mlwxjynl>()

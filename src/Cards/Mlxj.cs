@@ -10,6 +10,7 @@ using MegaCrit.Sts2.Core.Localization.DynamicVars;
 using MegaCrit.Sts2.Core.Models;
 using MegaCrit.Sts2.Core.Models.Powers;
 using MegaCrit.Sts2.Core.ValueProps;
+using EVREVEL.Scripts.Keywords;
 using EVREVEL.Scripts.Pools;
 using EVREVEL.Scripts.Powers;
 using STS2RitsuLib.Cards.DynamicVars;
@@ -80,7 +81,7 @@ public class Mlxj : ModCardTemplate
     
     public override IEnumerable<CardKeyword> CanonicalKeywords =>
     [
-        Keywords.MyKeywords.Yqtx
+        MyKeywords.Yqtx
     ];
 
     protected override IEnumerable<IHoverTip> AdditionalHoverTips =>

@@ -66,7 +66,6 @@ public class Mlyqzb : ModCardTemplate
         CardType.Attack => "res://EVREVEL/ui/kakuang/attack.png",
         CardType.Skill => "res://EVREVEL/ui/kakuang/skill.png",
         _ when type == CardType.Power => "res://EVREVEL/ui/kakuang/power.png",
-        _ => ""
     };
     
     private int _increaseAmount = 1;

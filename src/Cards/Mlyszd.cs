@@ -18,7 +18,6 @@ using EVREVEL.Scripts.Pools;
 using EVREVEL.Scripts.Potions;
 using EVREVEL.Scripts.Powers;
 using EVREVEL.Scripts.Timeline;
-using EVREVEL.Scripts.Utils;
 using STS2RitsuLib.Cards.DynamicVars;
 using STS2RitsuLib.Interop.AutoRegistration;
 using STS2RitsuLib.Scaffolding.Audio;

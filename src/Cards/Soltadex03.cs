@@ -16,6 +16,7 @@ using MegaCrit.Sts2.Core.Nodes.Vfx;
 using MegaCrit.Sts2.Core.Random;
 using MegaCrit.Sts2.Core.ValueProps;
 using EVREVEL.Scripts.DynamicVars;
+using EVREVEL.Scripts.Keywords;
 using EVREVEL.Scripts.Pools;
 using EVREVEL.Scripts.Powers;
 using STS2RitsuLib.Interop.AutoRegistration;
@@ -51,7 +52,7 @@ namespace EVREVEL.Scripts.Cards
         
         public override IEnumerable<CardKeyword> CanonicalKeywords =>
         [
-            Keywords.MyKeywords.Yqtx,
+            MyKeywords.Yqtx,
         ];
         
         protected override IEnumerable<IHoverTip> AdditionalHoverTips =>
