@@ -29,7 +29,7 @@ public sealed class Game(Func<string?> readLine, Action<string>? write = null, b
 {
     public const string Help = """
         commands:
-          start <Character> [ascension] [seed]         start a run (seed 1 by default)
+          start <Character>[,<Character>...] [ascension] [seed]   start a run, one player each (seed 1 by default)
           combat <monster|elite|boss> <name>:<hp>:<damage>[x<hits>] ...
           play <handIndex> [enemyIndex|ally<i>]        play a hand card
           potion <index> [enemyIndex|ally<i>]          use a potion
@@ -131,17 +131,17 @@ public sealed class Game(Func<string?> readLine, Action<string>? write = null, b
     private void Start(string[] a)
     {
         if (RunManager.Current != null) throw new Problem("a run is in progress (endrun first)");
-        var character = Find<CharacterModel>(Arg(a, 0, "character"), "character");
+        var characters = Arg(a, 0, "character").Split(',').Select(name => Find<CharacterModel>(name, "character")).ToArray();
         var ascension = a.Length > 1 ? Int(a[1], "ascension") : 0;
         var seed = a.Length > 2 ? Int(a[2], "seed", int.MinValue) : 1;
-        if (!character.IsUnlocked(UnlockState.Current))
-            Say($"refused: {Name(character)} is locked");
-        else if (ascension > 0 && !character.IsAscensionRevealed(UnlockState.Current))
-            Say($"refused: ascension is not revealed for {Name(character)}");
+        if (characters.FirstOrDefault(c => !c.IsUnlocked(UnlockState.Current)) is { } locked)
+            Say($"refused: {Name(locked)} is locked");
+        else if (ascension > 0 && characters.FirstOrDefault(c => !c.IsAscensionRevealed(UnlockState.Current)) is { } hidden)
+            Say($"refused: ascension is not revealed for {Name(hidden)}");
         else
         {
-            RunManager.StartRun(seed, ascension, character).GetAwaiter().GetResult();
-            Say($"run started as {Name(character)} (ascension {ascension}, seed {seed})");
+            RunManager.StartRun(seed, ascension, characters).GetAwaiter().GetResult();
+            Say($"run started as {string.Join(", ", characters.Select(Name))} (ascension {ascension}, seed {seed})");
         }
     }
 

@@ -1,4 +1,8 @@
 using Example;
+using EVREVEL.Scripts.Timeline;
+using MegaCrit.Sts2.Core.Entities.Creatures;
+using MegaCrit.Sts2.Core.Entities.Players;
+using MegaCrit.Sts2.Core.Models;
 using MegaCrit.Sts2.Core.Unlocks;
 using Xunit;
 
@@ -22,6 +26,30 @@ public abstract class GameTest
         if (MegaCrit.Sts2.Core.Runs.RunManager.Current != null) MegaCrit.Sts2.Core.Runs.RunManager.EndRun(false);
         UnlockState.Current = new UnlockState();
         Game = new Game(() => Answers.TryDequeue(out var line) ? line : null);
+    }
+
+    protected Player Player => Game.Player!;
+    protected Creature Me => Player.Creature;
+    protected Creature Enemy(int index = 0) => Game.Combat!.State.Enemies[index];
+
+    /// <summary>Progress as a save holds it once the character's epoch is obtained: EVREVEL unlocked.</summary>
+    protected void UnlockEvrevel() => UnlockState.Current.ObtainEpoch(ModelDb.Get<EVREVELCharacterEpoch>().Id);
+
+    /// <summary>A run as EVREVEL and a combat against the given monsters (name:hp:damage[xhits]).</summary>
+    protected void Fight(params string[] monsters)
+    {
+        UnlockEvrevel();
+        Do("start EvrevelCharacter");
+        Do("combat monster " + string.Join(' ', monsters));
+    }
+
+    /// <summary>Plays the first hand card of that class (target: an enemy index, "player" or "ally1").</summary>
+    protected string Play(string cardName, string target = "")
+    {
+        var hand = Player.PlayerCombatState!.Hand.Cards.ToList();
+        var index = hand.FindIndex(card => card.GetType().Name == cardName);
+        Assert.True(index >= 0, $"{cardName} is not in hand");
+        return Do($"play {index} {target}");
     }
 
     /// <summary>Runs a command and fails on an error line or a thrown exception.</summary>
