@@ -52,9 +52,6 @@ public class Node : GodotObject
     private readonly List<Node> _children = [];
     private Node? _parent;
 
-    public IReadOnlyList<Node> GetChildren() => _children;
-    public Node? GetParent() => _parent;
-
     public void AddChild(Node node)
     {
         node._parent?._children.Remove(node);

@@ -81,8 +81,6 @@ namespace STS2RitsuLib.Scaffolding.Characters
         protected virtual Type? UnlocksAfterRunAsType => null;
         protected virtual NCreatureVisuals? TryCreateCreatureVisuals() => null;
 
-        public NCreatureVisuals? CreateVisuals() => TryCreateCreatureVisuals();
-
 #pragma warning disable CS0618
         public override IEnumerable<CardModel> StartingDeck =>
             StartingDeckEntries.SelectMany(entry => Enumerable.Repeat((CardModel)ModelDb.Get(entry.CardType), entry.Count));

@@ -137,9 +137,6 @@ namespace STS2RitsuLib.Content
         internal static CardKeyword Keyword(string qualifiedId) =>
             _keywords.TryGetValue(qualifiedId, out var keyword) ? keyword : throw new KeyNotFoundException($"Keyword {qualifiedId} is not registered.");
 
-        /// <summary>The keyword's id, for display.</summary>
-        public static string? KeywordName(CardKeyword keyword) => _keywords.FirstOrDefault(k => k.Value == keyword).Key;
-
         /// <summary>The epoch a card, relic or character waits for, or null when it has none.</summary>
         public static EpochModel? RequiredEpoch(Type type) =>
             EpochGates.TryGetValue(type, out var epoch) ? (EpochModel)ModelDb.Get(epoch) : null;

@@ -1,6 +1,5 @@
 // Replacement for STS2RitsuLib, written from EVREVEL's calls: the templates over the game's models
 // (cards, powers, relics, potions, type-list pools), their asset profiles, and the card vars.
-using System.Runtime.CompilerServices;
 using Godot;
 using MegaCrit.Sts2.Core.Entities.Cards;
 using MegaCrit.Sts2.Core.Entities.Creatures;
@@ -14,8 +13,8 @@ using STS2RitsuLib.Content;
 namespace STS2RitsuLib.Scaffolding.Content
 {
     /// <summary>
-    /// A card's art. The mod names the same slots in several ways: each portrait name fills
-    /// <see cref="Portrait"/> and each frame name fills <see cref="Frame"/>.
+    /// A card's art paths. The mod names the same slots (portrait, frame) in several ways, so every
+    /// name it uses is taken; slot 0 is the portrait and slot 2 the frame. No art ships here.
     /// </summary>
     public sealed record CardAssetProfile(
         string? PortraitPath = null, string? BigPortraitPath = null, string? FramePath = null, string? BannerPath = null,
@@ -26,23 +25,12 @@ namespace STS2RitsuLib.Scaffolding.Content
         string? BannerTexturePath = null, string? BannerMaterialPath = null, string? CustomFrameMaterial = null,
         string? HoloMaterial = null, string? PortraitTexture2DPath = null, string? PortraitBorderPath = null,
         string? BundledPortraitPath = null, string? BundledPortraitTexture2DPath = null, string? LargePortraitPath = null,
-        string? LargePortraitTexture2DPath = null, string? OverlayMaterialPath = null)
-    {
-        public string? Portrait { get; } = CardPath ?? CardImagePath ?? PortraitPath;
-        public string? Frame { get; } = FramePath ?? framePath ?? AutoFramePath ?? BackgroundPaths ?? FramePortraitPath ?? AtlasFramePath;
-    }
+        string? LargePortraitTexture2DPath = null, string? OverlayMaterialPath = null);
 
     public sealed record PowerAssetProfile(string? IconPath, string? BigIconPath);
     public sealed record RelicAssetProfile(string? IconPath, string? IconOutlinePath, string? BigIconPath);
     public sealed record PotionAssetProfile(string? ImagePath, string? OutlinePath);
     public sealed record EpochAssetProfile(string? PortraitPath, string? PackedPortraitPath);
-
-    /// <summary>Hover tips a model declares, with the shared tooltips of its vars.</summary>
-    internal static class SharedHoverTips
-    {
-        public static IEnumerable<IHoverTip> With(IEnumerable<IHoverTip> additional, IEnumerable<DynamicVar> vars) =>
-            additional.Concat(vars.Select(ModDynamicVarExtensions.SharedTooltip).OfType<IHoverTip>());
-    }
 
     public abstract class ModCardTemplate : CardModel
     {
@@ -57,30 +45,24 @@ namespace STS2RitsuLib.Scaffolding.Content
 
         public virtual CardAssetProfile AssetProfile => new();
         protected virtual IEnumerable<IHoverTip> AdditionalHoverTips => [];
-        public override string? PortraitPath => AssetProfile.Portrait;
-        protected override IEnumerable<IHoverTip> ExtraHoverTips => SharedHoverTips.With(AdditionalHoverTips, DynamicVars.Values);
     }
 
     public abstract class ModPowerTemplate : PowerModel
     {
         public virtual PowerAssetProfile? AssetProfile => null;
         protected virtual IEnumerable<IHoverTip> AdditionalHoverTips => [];
-        protected override IEnumerable<IHoverTip> ExtraHoverTips => AdditionalHoverTips;
     }
 
     public abstract class ModRelicTemplate : RelicModel
     {
         public virtual RelicAssetProfile AssetProfile => new(null, null, null);
         protected virtual IEnumerable<IHoverTip> AdditionalHoverTips => [];
-        public override string PackedIconPath => AssetProfile.IconPath ?? "";
-        protected override IEnumerable<IHoverTip> ExtraHoverTips => SharedHoverTips.With(AdditionalHoverTips, DynamicVars.Values);
     }
 
     public abstract class ModPotionTemplate : PotionModel
     {
         public virtual PotionAssetProfile AssetProfile => new(null, null);
         protected virtual IEnumerable<IHoverTip> AdditionalHoverTips => [];
-        protected override IEnumerable<IHoverTip> ExtraHoverTips => SharedHoverTips.With(AdditionalHoverTips, DynamicVars.Values);
     }
 
     /// <summary>A card pool holding the cards registered into it; cards behind an epoch stay out until it is obtained.</summary>
@@ -143,16 +125,11 @@ namespace STS2RitsuLib.Cards.DynamicVars
 
     public static class ModDynamicVarExtensions
     {
-        private static readonly ConditionalWeakTable<DynamicVar, IHoverTip> _tooltips = new();
-
-        /// <summary>Attaches a hover tip from a localisation table to the var; a card with the var shows it.</summary>
-        public static T WithSharedTooltip<T>(this T dynamicVar, string locKey, string locTable) where T : DynamicVar
-        {
-            _tooltips.AddOrUpdate(dynamicVar, HoverTipFactory.FromLoc(locTable, locKey));
-            return dynamicVar;
-        }
-
-        public static IHoverTip? SharedTooltip(DynamicVar dynamicVar) => _tooltips.TryGetValue(dynamicVar, out var tip) ? tip : null;
+        /// <summary>
+        /// Names the hover tip (a key of a localisation table) that a card with the var shows. Tips
+        /// are the game's UI, which does not run here, so the var comes back as it was.
+        /// </summary>
+        public static T WithSharedTooltip<T>(this T dynamicVar, string locKey, string locTable) where T : DynamicVar => dynamicVar;
     }
 }
 

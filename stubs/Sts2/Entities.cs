@@ -188,7 +188,6 @@ namespace MegaCrit.Sts2.Core.Entities.Creatures
         public IReadOnlyList<Creature> Pets => [];
         public bool IsAlive => CurrentHp > 0 && !HasEscaped;
         public bool IsDead => !IsAlive;
-        public bool IsPlayer => Player != null;
 
         public T? GetPower<T>() where T : PowerModel => _powers.OfType<T>().FirstOrDefault();
         public bool HasPower<T>() where T : PowerModel => GetPower<T>() != null;
@@ -204,7 +203,6 @@ namespace MegaCrit.Sts2.Core.Entities.Creatures
         public int BlockedDamage { get; init; }
         public int UnblockedDamage { get; init; }
         public bool WasKilled { get; init; }
-        public int TotalDamage => BlockedDamage + UnblockedDamage;
     }
 }
 

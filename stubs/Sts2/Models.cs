@@ -10,7 +10,6 @@ using MegaCrit.Sts2.Core.Entities.Potions;
 using MegaCrit.Sts2.Core.Entities.Powers;
 using MegaCrit.Sts2.Core.Entities.Relics;
 using MegaCrit.Sts2.Core.GameActions.Multiplayer;
-using MegaCrit.Sts2.Core.HoverTips;
 using MegaCrit.Sts2.Core.Localization.DynamicVars;
 using MegaCrit.Sts2.Core.Rooms;
 using MegaCrit.Sts2.Core.Unlocks;
@@ -106,7 +105,6 @@ public abstract class CardModel : AbstractModel
     public virtual IEnumerable<CardKeyword> CanonicalKeywords => [];
     protected virtual IEnumerable<DynamicVar> CanonicalVars => [];
     protected virtual HashSet<CardTag> CanonicalTags => [];
-    public IReadOnlySet<CardTag> Tags => CanonicalTags;
     public virtual CardMultiplayerConstraint MultiplayerConstraint => CardMultiplayerConstraint.None;
     public virtual bool CanBeGeneratedInCombat => true;
     protected virtual bool HasEnergyCostX => false;
@@ -116,12 +114,6 @@ public abstract class CardModel : AbstractModel
     protected virtual bool ShouldGlowGoldInternal => false;
     protected virtual bool ShouldGlowRedInternal => false;
     protected virtual IEnumerable<string> ExtraRunAssetPaths => [];
-    protected virtual IEnumerable<IHoverTip> ExtraHoverTips => [];
-    public virtual string? PortraitPath => null;
-
-    public bool ShouldGlowGold => ShouldGlowGoldInternal;
-    public bool ShouldGlowRed => ShouldGlowRedInternal;
-    public IEnumerable<IHoverTip> HoverTips => ExtraHoverTips;
 
     /// <summary>The rules the hand asks for a card's outline colour; mods add theirs.</summary>
     public static readonly List<Func<CardModel, Color?>> HandOutlineRules = [];
@@ -192,8 +184,6 @@ public abstract class PowerModel : AbstractModel
     public int Amount { get; internal set; }
     public ICombatState CombatState => Owner.CombatState!;
     public virtual Color AmountLabelColor => _normalAmountLabelColor;
-    protected virtual IEnumerable<IHoverTip> ExtraHoverTips => [];
-    public IEnumerable<IHoverTip> HoverTips => ExtraHoverTips;
 
     /// <summary>Whether the amount may go below zero (Strength can; most powers are removed at 0).</summary>
     public virtual bool AllowNegative => false;
@@ -225,9 +215,6 @@ public abstract class RelicModel : AbstractModel
     public DynamicVarSet DynamicVars => _dynamicVars ??= new DynamicVarSet(CanonicalVars, null);
     public virtual bool ShowCounter => false;
     public virtual int DisplayAmount => 0;
-    public virtual string PackedIconPath => "";
-    protected virtual IEnumerable<IHoverTip> ExtraHoverTips => [];
-    public IEnumerable<IHoverTip> HoverTips => ExtraHoverTips;
     public void Flash() { }
     public void InvokeDisplayAmountChanged() { }
 
@@ -254,8 +241,6 @@ public abstract class PotionModel : AbstractModel
     public Player Owner { get; internal set; } = null!;
     protected virtual IEnumerable<DynamicVar> CanonicalVars => [];
     public DynamicVarSet DynamicVars => _dynamicVars ??= new DynamicVarSet(CanonicalVars, null);
-    protected virtual IEnumerable<IHoverTip> ExtraHoverTips => [];
-    public IEnumerable<IHoverTip> HoverTips => ExtraHoverTips;
     protected virtual Task OnUse(PlayerChoiceContext choiceContext, Creature? target) => Task.CompletedTask;
     internal Task InvokeOnUse(PlayerChoiceContext choiceContext, Creature? target) => OnUse(choiceContext, target);
 
@@ -288,7 +273,6 @@ public abstract class CharacterModel : AbstractModel
 
     /// <summary>The character whose runs unlock this one, if any.</summary>
     protected virtual CharacterModel? UnlocksAfterRunAs => null;
-    public CharacterModel? UnlockedAfterRunAs => UnlocksAfterRunAs;
 
     /// <summary>Whether the character can be picked with this progress.</summary>
     public virtual bool IsUnlocked(UnlockState unlockState) => true;

@@ -188,7 +188,6 @@ namespace MegaCrit.Sts2.Core.Unlocks
 
         public static UnlockState Current { get; set; } = new();
 
-        public IReadOnlyCollection<string> ObtainedEpochs => _epochs;
         public bool IsEpochObtained(string epochId) => _epochs.Contains(epochId);
         public bool ObtainEpoch(string epochId) => _epochs.Add(epochId);
 

@@ -100,7 +100,6 @@ namespace MegaCrit.Sts2.Core.HoverTips
         public static IHoverTip FromPotion<T>() where T : PotionModel => new HoverTip(typeof(T).Name);
         public static IHoverTip ForEnergy(AbstractModel model) => new HoverTip("ENERGY");
         public static IHoverTip Static(StaticHoverTip tip, params DynamicVar[] vars) => new HoverTip(tip.ToString());
-        public static IHoverTip FromLoc(string table, string key) => new HoverTip($"{table}/{key}");
     }
 }
 
@@ -122,8 +121,6 @@ namespace MegaCrit.Sts2.Core.Logging
     {
         public string? Context { get; } = context;
         public LogType LogType { get; } = logType;
-        public void Info(string message) => Console.Error.WriteLine($"[{Context}] {message}");
-        public void Warn(string message) => Console.Error.WriteLine($"[{Context}] warning: {message}");
         public void Error(string message) => Console.Error.WriteLine($"[{Context}] error: {message}");
     }
 }
