@@ -15,13 +15,13 @@ namespace MegaCrit.Sts2.Core.Hooks;
 
 public static class Hook
 {
-    /// <summary>A snapshot of every listener now: relics, then powers, then combat cards.</summary>
+    /// <summary>A snapshot of every listener now: relics, then (while a combat goes on) powers and combat cards.</summary>
     public static List<AbstractModel> Listeners()
     {
         var listeners = new List<AbstractModel>();
         var run = RunManager.Current;
         if (run != null) listeners.AddRange(run.Players.SelectMany(p => p.Relics));
-        var combat = CombatManager.Instance?.State;
+        var combat = CombatManager.Instance is { IsOver: false } manager ? manager.State : null;
         if (combat != null)
         {
             listeners.AddRange(combat.Creatures.SelectMany(c => c.Powers));
