@@ -86,11 +86,11 @@ public class Mlwxjynl : ModPowerTemplate
         var player = Owner.Player;
         if (player == null) return;
 
-        // Counted before the discard, so if the discarded card left the hand the Skip below starts
-        // one past the new card and can miss it.
-        var handCountBefore = PileType.Hand.GetPile(player).Cards.Count;
-        
         await CardCmd.Discard(choiceContext, card);
+
+        // Counted after the discard, so a card that left the hand does not push the Skip below
+        // past the new card.
+        var handCountBefore = PileType.Hand.GetPile(player).Cards.Count;
 
         await CardPileCmd.AddToCombatAndPreview<Mldjlx>(
             new Creature[] { Owner }, 
@@ -122,8 +122,8 @@ public class Mlwxjynl : ModPowerTemplate
     }
     
     /// <summary>
-    /// Same swap as TransformCard, but the hand size is taken after the discard, so the drawn card
-    /// leaving the hand does not shift the Skip index.
+    /// Same swap as TransformCard, for a drawn card: the hand size is taken after the discard, so
+    /// the drawn card leaving the hand does not shift the Skip index.
     /// </summary>
     private async Task TransformCardForDraw(PlayerChoiceContext choiceContext, CardModel card)
     {
