@@ -64,7 +64,7 @@ namespace MegaCrit.Sts2.Core.Combat
     {
         private static readonly PlayerChoiceContext Context = new ThrowingPlayerChoiceContext();
 
-        public static CombatManager? Instance { get; private set; }
+        public static CombatManager? Instance { get; internal set; }
 
         public CombatManager(CombatState state, CombatRoom room)
         {

@@ -155,11 +155,12 @@ namespace MegaCrit.Sts2.Core.Runs
             return CombatManager.Start(run, new CombatRoom(roomType), enemies);
         }
 
-        /// <summary>Ends the current run and reports it.</summary>
+        /// <summary>Ends the current run (and its combat, if one is going) and reports it.</summary>
         public static void EndRun(bool won)
         {
             var run = Current ?? throw new InvalidOperationException("No run has started.");
             Current = null;
+            CombatManager.Instance = null;
             foreach (var player in run.Players)
             {
                 var stats = UnlockState.Current.StatsFor(player.Character);
