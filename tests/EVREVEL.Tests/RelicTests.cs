@@ -30,7 +30,7 @@ public class RelicTests : GameTest
     private string Add(string card, string target = "")
     {
         Do("card " + card);
-        return Play(card.Split(' ')[0], target);
+        return Play(card, target);
     }
 
     [Fact]
