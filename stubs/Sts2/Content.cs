@@ -28,13 +28,16 @@ namespace MegaCrit.Sts2.Core.Models.Powers
             dealer == Owner ? Amount : 0m;
     }
 
-    /// <summary>A debuff that wears off by one at the end of its owner's turn.</summary>
+    /// <summary>
+    /// A debuff that wears off by one as its owner's turn ends, before the cards left in hand act, so
+    /// one that those cards give lasts until the next turn's end.
+    /// </summary>
     public abstract class TurnDebuffPower : PowerModel
     {
         public override PowerType Type => PowerType.Debuff;
         public override PowerStackType StackType => PowerStackType.Counter;
 
-        public override Task AfterSideTurnEnd(PlayerChoiceContext choiceContext, CombatSide side, IEnumerable<Creature> participants) =>
+        public override Task BeforeSideTurnEnd(PlayerChoiceContext choiceContext, CombatSide side, IEnumerable<Creature> participants) =>
             side == Owner.Side ? PowerCmd.Decrement(this) : Task.CompletedTask;
     }
 
