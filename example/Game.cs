@@ -36,7 +36,7 @@ public sealed class Game(Func<string?> readLine, Action<string>? write = null, b
           end                                          end the turn
           endrun <won|lost>                            end the run
           choose <i> <j> ...                           answer a choice the game asks for
-          card <CardName> [+] | relic <RelicName> | givepotion <PotionName>
+          card <CardName> [+] | relic <RelicName> | givepotion <PotionName> | gold <amount>
           power <player|enemyIndex> <PowerName> <amount>
           state | characters | help | quit
         """;
@@ -122,6 +122,7 @@ public sealed class Game(Func<string?> readLine, Action<string>? write = null, b
             case "card": AddCard(a); return true;
             case "relic": ObtainRelic(a); return true;
             case "givepotion": GivePotion(a); return true;
+            case "gold": GainGold(a); return true;
             case "power": SetPower(a); return true;
             case "choose": throw new Problem("the game is not asking for a choice now");
             default: throw new Problem($"unknown command '{verb}' (try help)");
@@ -242,6 +243,13 @@ public sealed class Game(Func<string?> readLine, Action<string>? write = null, b
         var potion = Find<PotionModel>(Arg(a, 0, "potion name"), "potion");
         var result = PotionCmd.TryToProcure(potion.ToMutable(), Me).GetAwaiter().GetResult();
         Say(result == PotionProcureResult.Success ? $"obtained {Name(potion)}" : "refused: no free potion slot");
+    }
+
+    private void GainGold(string[] a)
+    {
+        var amount = Int(Arg(a, 0, "amount"), "amount");
+        PlayerCmd.GainGold(amount, Me).GetAwaiter().GetResult();
+        Say($"gained {amount} gold");
     }
 
     /// <summary>Sets a power's amount on a creature by applying the difference (a Single power is on or off).</summary>
