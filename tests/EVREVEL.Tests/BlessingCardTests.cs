@@ -27,7 +27,7 @@ public class BlessingCardTests : GameTest
     private void Bless(string blessing, string monster = "Slime:50:0", Action? before = null)
     {
         UnlockEvrevel();
-        for (var seed = 1; ; seed++)
+        for (var seed = 1; seed <= 100; seed++)
         {
             Do($"start EvrevelCharacter 0 {seed}");
             Do("combat monster " + monster);
@@ -37,6 +37,7 @@ public class BlessingCardTests : GameTest
             if (Offered(Play("Mlwb00")).Single() == blessing) return;
             Do("endrun lost");
         }
+        Assert.Fail($"no run offered {blessing}");
     }
 
     [Fact]
