@@ -180,11 +180,9 @@ public class Mlsjtz : ModCardTemplate
 
     protected override void OnUpgrade() 
     {
-        // The upgrade lowers energy by one and raises the Mlewhh amount by one, but it also adds
-        // Unplayable.
+        // The upgrade lowers energy by one and raises the Mlewhh amount by one.
         EnergyCost.UpgradeBy(-1);
         DynamicVars["EVREVEL-Bsjs"].UpgradeValueBy(1m);
-        AddKeyword(CardKeyword.Unplayable);
     }
 
 
