@@ -15,18 +15,21 @@ namespace MegaCrit.Sts2.Core.Hooks;
 
 public static class Hook
 {
-    /// <summary>A snapshot of every listener now: relics, then (while a combat goes on) powers and combat cards.</summary>
+    /// <summary>
+    /// A snapshot of every listener now: relics, then (while a combat goes on) powers and combat
+    /// cards. Each list is copied whole rather than walked, so a hook that a mod runs on another
+    /// thread can't break the snapshot.
+    /// </summary>
     public static List<AbstractModel> Listeners()
     {
         var listeners = new List<AbstractModel>();
         var run = RunManager.Current;
-        if (run != null) listeners.AddRange(run.Players.SelectMany(p => p.Relics));
-        var combat = CombatManager.Instance is { IsOver: false } manager ? manager.State : null;
-        if (combat != null)
-        {
-            listeners.AddRange(combat.Creatures.SelectMany(c => c.Powers));
-            listeners.AddRange(combat.Players.SelectMany(p => p.PlayerCombatState?.AllCards ?? []));
-        }
+        foreach (var player in run?.Players ?? []) listeners.AddRange(player.Relics);
+        if (CombatManager.Instance is not { IsOver: false } combat) return listeners;
+        foreach (var creature in combat.State.Creatures) listeners.AddRange(creature.Powers);
+        foreach (var player in combat.State.Players)
+            foreach (var pile in player.PlayerCombatState?.Piles ?? [])
+                listeners.AddRange(pile.Cards);
         return listeners;
     }
 
