@@ -140,17 +140,13 @@ namespace STS2RitsuLib.Timeline.Scaffolding
         public IReadOnlyList<CardModel> Cards => Slot.CardTypes.Select(t => (CardModel)ModelDb.Get(t)).ToList();
     }
 
-    /// <summary>An epoch that unlocks the cards of its RegisterEpochCards attribute.</summary>
-    public abstract class PackDeclaredCardUnlockEpochTemplate : ModEpochTemplate
-    {
-        public override string UnlockText => "Cards: " + string.Join(", ", Cards);
-    }
+    /// <summary>An epoch that unlocks the cards of its RegisterEpochCards attribute (they wait for it through RequireEpoch).</summary>
+    public abstract class PackDeclaredCardUnlockEpochTemplate : ModEpochTemplate;
 
     /// <summary>The epoch that unlocks TCharacter and reveals the epochs that follow it.</summary>
     public abstract class CharacterUnlockEpochTemplate<TCharacter> : ModEpochTemplate where TCharacter : CharacterModel
     {
         protected virtual IEnumerable<Type> ExpansionEpochTypes => [];
         public override EpochModel[] GetTimelineExpansion() => ExpansionEpochTypes.Select(t => (EpochModel)ModelDb.Get(t)).ToArray();
-        public override string UnlockText => "Character: " + typeof(TCharacter).Name;
     }
 }

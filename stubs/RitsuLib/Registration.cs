@@ -57,7 +57,7 @@ namespace STS2RitsuLib.Interop
                 {
                     Register(type);
                     foreach (var rule in type.GetCustomAttributes<CharacterEpochRuleAttribute>(true))
-                        ModContentRegistry.UnlockRules.Add((type, rule.IsMet, rule.EpochType));
+                        ModContentRegistry.AddUnlockRule(type, rule.IsMet, rule.EpochType);
                 }
                 if (type.GetCustomAttribute<RegisterStoryAttribute>() != null) Register(type);
                 if (type.GetCustomAttribute<RegisterTouchOfOrobasRefinementAttribute>() is { } refinement)
@@ -78,7 +78,6 @@ namespace STS2RitsuLib.Interop
                     slot.Order = story.Order;
                 }
                 slot.CardTypes = type.GetCustomAttribute<RegisterEpochCardsAttribute>()?.CardTypes ?? [];
-                slot.PoolType = type.GetCustomAttribute<RequireAllCardsInPoolAttribute>()?.PoolType;
                 ModContentRegistry.EpochSlots[type] = slot;
                 Register(type);
             }
@@ -108,7 +107,6 @@ namespace STS2RitsuLib.Interop
         public Type? StoryType { get; set; }
         public int Order { get; set; }
         public Type[] CardTypes { get; set; } = [];
-        public Type? PoolType { get; set; }
     }
 }
 
@@ -124,7 +122,7 @@ namespace STS2RitsuLib.Content
 
         internal static readonly Dictionary<Type, Type> EpochGates = new();
         internal static readonly Dictionary<Type, EpochSlot> EpochSlots = new();
-        internal static readonly List<(Type Character, Func<RunSummary, bool> IsMet, Type Epoch)> UnlockRules = [];
+        private static readonly List<(Type Character, Func<RunSummary, bool> IsMet, Type Epoch)> UnlockRules = [];
 
         public static string GetQualifiedKeywordId(string modId, string keywordId) => $"{modId}_KEYWORD_{keywordId}".ToUpperInvariant();
 

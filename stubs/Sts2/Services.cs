@@ -246,9 +246,6 @@ namespace MegaCrit.Sts2.Core.Timeline
         public abstract string StoryId { get; }
         public virtual EpochModel[] GetTimelineExpansion() => [];
 
-        /// <summary>What obtaining the epoch unlocks (cards, relics, a character), as text.</summary>
-        public abstract string UnlockText { get; }
-
         public override string ToString() => Id;
     }
 
