@@ -13,10 +13,7 @@ namespace EVREVEL.Tests;
 public class CoopAndDebugCardTests : GameTest
 {
     private Creature Ally => Game.Combat!.State.Players[1].Creature;
-    private int Mana => Me.GetPowerAmount<Mlml>();
-    private int Energy => Player.PlayerCombatState!.Energy;
     private IReadOnlyList<CardModel> Hand => Player.PlayerCombatState!.Hand.Cards;
-    private IReadOnlyList<CardModel> Exhaust => Player.PlayerCombatState!.Exhaust.Cards;
 
     /// <summary>A run of two EVREVEL players (you first) against a monster that does not attack.</summary>
     private void CoopFight()

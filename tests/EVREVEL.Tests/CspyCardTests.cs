@@ -16,19 +16,6 @@ namespace EVREVEL.Tests;
 /// </summary>
 public class CspyCardTests : GameTest
 {
-    private PlayerCombatState Piles => Player.PlayerCombatState!;
-
-    /// <summary>Puts new cards in a pile: the dev console adds each to the hand, the game's pile command moves it.</summary>
-    private CardModel Put(string card, PileType pile, int count = 1)
-    {
-        for (var i = 0; i < count; i++)
-        {
-            Do("card " + card);
-            CardPileCmd.Add(Piles.Hand.Cards[^1], pile).Wait();
-        }
-        return pile.GetPile(Player).Cards[^1];
-    }
-
     /// <summary>The exhaust pile's size without the card just played.</summary>
     private int Exhausted(CardModel played) => Piles.Exhaust.Cards.Count(c => c != played);
 

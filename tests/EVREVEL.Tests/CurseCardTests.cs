@@ -15,15 +15,7 @@ namespace EVREVEL.Tests;
 /// <summary>The Mlyq (Yqtx) cards, each played from the hand in a combat as example/ starts it.</summary>
 public class CurseCardTests : GameTest
 {
-    private PlayerCombatState Piles => Player.PlayerCombatState!;
     private int Mlyq => Me.GetPowerAmount<Mlyq>();
-
-    /// <summary>Puts a new card in a pile: the dev console adds it to the hand, the game's pile command moves it.</summary>
-    private void Put(string card, PileType pile)
-    {
-        Do("card " + card);
-        CardPileCmd.Add(Piles.Hand.Cards[^1], pile).Wait();
-    }
 
     [Fact]
     public void CsyhntNumbsAnEnemyByCurseWhenYouGainCurse()

@@ -1,8 +1,12 @@
 using Example;
+using EVREVEL.Scripts.Powers;
 using EVREVEL.Scripts.Timeline;
+using MegaCrit.Sts2.Core.Commands;
+using MegaCrit.Sts2.Core.Entities.Cards;
 using MegaCrit.Sts2.Core.Entities.Creatures;
 using MegaCrit.Sts2.Core.Entities.Players;
 using MegaCrit.Sts2.Core.Models;
+using MegaCrit.Sts2.Core.Runs;
 using MegaCrit.Sts2.Core.Unlocks;
 using Xunit;
 
@@ -22,8 +26,7 @@ public abstract class GameTest
     protected GameTest()
     {
         Example.Game.LoadMod();
-        UnlockState.Current = new UnlockState();
-        if (MegaCrit.Sts2.Core.Runs.RunManager.Current != null) MegaCrit.Sts2.Core.Runs.RunManager.EndRun(false);
+        if (RunManager.Current != null) RunManager.EndRun(false);
         UnlockState.Current = new UnlockState();
         Game = new Game(() => Answers.TryDequeue(out var line) ? line : null);
     }
@@ -31,6 +34,11 @@ public abstract class GameTest
     protected Player Player => Game.Player!;
     protected Creature Me => Player.Creature;
     protected Creature Enemy(int index = 0) => Game.Combat!.State.Enemies[index];
+    protected PlayerCombatState Piles => Player.PlayerCombatState!;
+    protected IReadOnlyList<CardModel> Exhaust => Piles.Exhaust.Cards;
+    protected int Energy => Piles.Energy;
+    protected int Mana => Me.GetPowerAmount<Mlml>();
+    protected int Curse => Me.GetPowerAmount<Mlyq>();
 
     /// <summary>Progress as a save holds it once the character's epoch is obtained: EVREVEL unlocked.</summary>
     protected void UnlockEvrevel() => UnlockState.Current.ObtainEpoch(ModelDb.Get<EVREVELCharacterEpoch>().Id);
@@ -41,6 +49,25 @@ public abstract class GameTest
         UnlockEvrevel();
         Do("start EvrevelCharacter");
         Do("combat monster " + string.Join(' ', monsters));
+    }
+
+    /// <summary>A fight with Mlnl1 cleared and its Mlcs01 played away: Mlml 1, block 2, no curse in hand.</summary>
+    protected void QuietFight(params string[] monsters)
+    {
+        Fight(monsters.Length == 0 ? ["Slime:100:0"] : monsters);
+        Do("power player Mlnl1 0");
+        Play("Mlcs01");
+    }
+
+    /// <summary>Puts new cards in a pile: the dev console adds each to the hand, the game's pile command moves it.</summary>
+    protected CardModel Put(string card, PileType pile, int count = 1)
+    {
+        for (var i = 0; i < count; i++)
+        {
+            Do("card " + card);
+            CardPileCmd.Add(Piles.Hand.Cards[^1], pile).Wait();
+        }
+        return pile.GetPile(Player).Cards[^1];
     }
 
     /// <summary>Plays the first hand card of that class (target: an enemy index, "player" or "ally1").</summary>

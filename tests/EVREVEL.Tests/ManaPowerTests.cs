@@ -7,14 +7,6 @@ namespace EVREVEL.Tests;
 /// <summary>The mod's powers on mana, damage and health, and the plain counters, at their moments.</summary>
 public class ManaPowerTests : GameTest
 {
-    /// <summary>A fight with Mlnl1 cleared and its Mlcs01 played away: Mlml 1, block 2, no curse in hand.</summary>
-    private void QuietFight(params string[] monsters)
-    {
-        Fight(monsters.Length == 0 ? ["Slime:100:0"] : monsters);
-        Do("power player Mlnl1 0");
-        Play("Mlcs01");
-    }
-
     [Fact]
     public void MlsxnlShrinksMaxHpAndAttacksThenHalvesAtItsSideEnd()
     {

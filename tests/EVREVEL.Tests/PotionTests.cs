@@ -6,8 +6,6 @@ namespace EVREVEL.Tests;
 
 public class PotionTests : GameTest
 {
-    private int Mana => Me.GetPowerAmount<Mlml>();
-    private int Curse => Me.GetPowerAmount<Mlyq>();
     private int Mlnl1 => Me.GetPowerAmount<Mlnl1>();
 
     /// <summary>Puts that many of the potion in the belt.</summary>

@@ -13,14 +13,6 @@ public class PowerTests : GameTest
     private IReadOnlyList<CardModel> Hand => Player.PlayerCombatState!.Hand.Cards;
     private IReadOnlyList<CardModel> Draw => Player.PlayerCombatState!.Draw.Cards;
 
-    /// <summary>A fight with Mlnl1 cleared and its Mlcs01 played away: Mlml 1, block 2, no curse in hand.</summary>
-    private void QuietFight(params string[] monsters)
-    {
-        Fight(monsters.Length == 0 ? ["Slime:100:0"] : monsters);
-        Do("power player Mlnl1 0");
-        Play("Mlcs01");
-    }
-
     [Fact]
     public void Mlnl1AddsCursesByLevelAndTellsMlyw()
     {

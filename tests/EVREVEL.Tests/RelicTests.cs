@@ -12,9 +12,6 @@ namespace EVREVEL.Tests;
 
 public class RelicTests : GameTest
 {
-    private int Mana => Me.GetPowerAmount<Mlml>();
-    private int Curse => Me.GetPowerAmount<Mlyq>();
-    private int Energy => Player.PlayerCombatState!.Energy;
     private IEnumerable<CardModel> Pile(PileType pile) => Player.GetPile(pile).Cards;
 
     /// <summary>A run as EVREVEL, the relics obtained right after the start, then a combat against the monsters.</summary>

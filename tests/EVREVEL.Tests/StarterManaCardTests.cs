@@ -15,9 +15,6 @@ namespace EVREVEL.Tests;
 /// <summary>The starter and mana cards, played from the hand in a combat as example/ starts one.</summary>
 public class StarterManaCardTests : GameTest
 {
-    private PlayerCombatState Piles => Player.PlayerCombatState!;
-    private int Mana => Me.GetPowerAmount<Mlml>();
-
     /// <summary>A fight (monsters as name:hp:damage, space-separated), its draw pile and hand discarded, that much Mlml and only the named cards in hand.</summary>
     private void Ready(string monsters, int mana, params string[] cards)
     {

@@ -11,12 +11,9 @@ namespace EVREVEL.Tests;
 /// <summary>The curses (Mlcs, Mlcsyq) and the tokens Mljy and Mlmllb.</summary>
 public class TokenCardTests : GameTest
 {
-    private int Mana => Me.GetPowerAmount<Mlml>();
-    private int Curse => Me.GetPowerAmount<Mlyq>();
     private int Workhorse => Me.GetPowerAmount<Mlnl1>();
     private IReadOnlyList<CardModel> Hand => Player.PlayerCombatState!.Hand.Cards;
     private IReadOnlyList<CardModel> Discard => Player.PlayerCombatState!.Discard.Cards;
-    private IReadOnlyList<CardModel> Exhaust => Player.PlayerCombatState!.Exhaust.Cards;
 
     /// <summary>A fight against a monster (50 HP, no attack) with the Mlcs01 that Mlnl1 2 deals played away: Mlml 1, Mlyq 1, block 2.</summary>
     private void Calm(string monster = "Slime:50:0")
