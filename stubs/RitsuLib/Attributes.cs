@@ -4,23 +4,20 @@ using MegaCrit.Sts2.Core.Timeline;
 
 namespace STS2RitsuLib.Interop.AutoRegistration;
 
-[AttributeUsage(AttributeTargets.Class)]
-public sealed class RegisterCardAttribute(Type poolType) : Attribute
+/// <summary>Registers the model and puts it into the pool of <see cref="PoolType"/>.</summary>
+public abstract class RegisterInPoolAttribute(Type poolType) : Attribute
 {
     public Type PoolType { get; } = poolType;
 }
 
 [AttributeUsage(AttributeTargets.Class)]
-public sealed class RegisterRelicAttribute(Type poolType) : Attribute
-{
-    public Type PoolType { get; } = poolType;
-}
+public sealed class RegisterCardAttribute(Type poolType) : RegisterInPoolAttribute(poolType);
 
 [AttributeUsage(AttributeTargets.Class)]
-public sealed class RegisterPotionAttribute(Type poolType) : Attribute
-{
-    public Type PoolType { get; } = poolType;
-}
+public sealed class RegisterRelicAttribute(Type poolType) : RegisterInPoolAttribute(poolType);
+
+[AttributeUsage(AttributeTargets.Class)]
+public sealed class RegisterPotionAttribute(Type poolType) : RegisterInPoolAttribute(poolType);
 
 [AttributeUsage(AttributeTargets.Class)]
 public sealed class RegisterPowerAttribute : Attribute;

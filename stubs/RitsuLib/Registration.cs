@@ -50,9 +50,7 @@ namespace STS2RitsuLib.Interop
             {
                 if (type.GetCustomAttribute<RequireEpochAttribute>() is { } gate) ModContentRegistry.EpochGates[type] = gate.EpochType;
                 if (type.GetCustomAttribute<RegisterPowerAttribute>() != null) Register(type);
-                if (type.GetCustomAttribute<RegisterCardAttribute>() is { } card) ModelDb.AddToPool(card.PoolType, Register(type));
-                if (type.GetCustomAttribute<RegisterRelicAttribute>() is { } relic) ModelDb.AddToPool(relic.PoolType, Register(type));
-                if (type.GetCustomAttribute<RegisterPotionAttribute>() is { } potion) ModelDb.AddToPool(potion.PoolType, Register(type));
+                if (type.GetCustomAttribute<RegisterInPoolAttribute>() is { } pooled) ModelDb.AddToPool(pooled.PoolType, Register(type));
                 if (type.GetCustomAttribute<RegisterCharacterAttribute>() != null)
                 {
                     Register(type);

@@ -317,9 +317,7 @@ namespace MegaCrit.Sts2.Core.Commands
             foreach (var player in targets.Select(t => t.Player).OfType<Player>().ToList())
                 for (var i = 0; i < count; i++)
                 {
-                    var card = ModelDb.Card<T>().ToMutable();
-                    card.Owner = player;
-                    await Add(card, pileType, position);
+                    await Add(player.Creature.CombatState!.CreateCard<T>(player), pileType, position);
                 }
         }
 

@@ -156,18 +156,14 @@ namespace MegaCrit.Sts2.Core.Models.Relics
 
         public override RelicRarity Rarity => RelicRarity.Ancient;
 
-        public override Task AfterObtained()
+        public override async Task AfterObtained()
         {
             foreach (var card in Owner.Deck.Cards.Where(c => TranscendenceUpgrades.ContainsKey(c.GetType())).ToList())
             {
                 var replacement = ((CardModel)ModelDb.Get(TranscendenceUpgrades[card.GetType()])).ToMutable();
-                replacement.Owner = Owner;
                 if (card.IsUpgraded) replacement.Upgrade();
-                var index = Owner.Deck.Cards.ToList().IndexOf(card);
-                Owner.Deck.Remove(card);
-                Owner.Deck.InsertAt(replacement, index);
+                await CardCmd.Transform(card, replacement);
             }
-            return Task.CompletedTask;
         }
     }
 }

@@ -4,6 +4,7 @@
 using MegaCrit.Sts2.Core.Combat;
 using MegaCrit.Sts2.Core.Entities.Creatures;
 using MegaCrit.Sts2.Core.Entities.Players;
+using MegaCrit.Sts2.Core.Extensions;
 using MegaCrit.Sts2.Core.Hooks;
 using MegaCrit.Sts2.Core.Models;
 using MegaCrit.Sts2.Core.Models.Monsters;
@@ -46,14 +47,7 @@ namespace MegaCrit.Sts2.Core.Entities.Cards
             if (card.Pile == this) card.Pile = null;
         }
 
-        internal void Shuffle(Random.Rng rng)
-        {
-            for (var i = _cards.Count - 1; i > 0; i--)
-            {
-                var j = rng.NextInt(i + 1);
-                (_cards[i], _cards[j]) = (_cards[j], _cards[i]);
-            }
-        }
+        internal void Shuffle(Random.Rng rng) => _cards.StableShuffle(rng);
 
         public override string ToString() => string.Join(", ", _cards);
     }

@@ -218,12 +218,7 @@ namespace MegaCrit.Sts2.Core.Factories
             return result;
         }
 
-        private static CardModel Own(CardModel card, Player player)
-        {
-            var owned = card.ToMutable();
-            owned.Owner = player;
-            return owned;
-        }
+        private static CardModel Own(CardModel card, Player player) => player.Creature.CombatState!.CreateCard(card, player);
     }
 
     public static class PotionFactory
