@@ -213,9 +213,11 @@ public sealed class Game(Func<string?> readLine, Action<string>? write = null, b
             "lost" => false,
             var other => throw new Problem($"the run is won or lost, not '{other}'")
         };
+        var known = UnlockState.Current.ObtainedEpochs.Count;
         RunManager.EndRun(won);
         Say($"run ended ({(won ? "won" : "lost")})");
         Say(Characters().TrimEnd());
+        foreach (var epoch in UnlockState.Current.ObtainedEpochs.Skip(known)) Say($"epoch obtained: {epoch}");
     }
 
     // Dev-console commands, as the game's console gives them.

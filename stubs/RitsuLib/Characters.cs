@@ -69,6 +69,7 @@ namespace STS2RitsuLib.Scaffolding.Characters
     public abstract class ModCharacterTemplate<TCardPool, TRelicPool, TPotionPool> : CharacterModel
         where TCardPool : CardPoolModel where TRelicPool : RelicPoolModel where TPotionPool : PotionPoolModel
     {
+        public override string Id => ModContentRegistry.CharacterIds.GetValueOrDefault(GetType()) ?? base.Id;
         public override CardPoolModel CardPool => ModelDb.Get<TCardPool>();
         public override RelicPoolModel RelicPool => ModelDb.Get<TRelicPool>();
         public override PotionPoolModel PotionPool => ModelDb.Get<TPotionPool>();

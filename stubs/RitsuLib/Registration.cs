@@ -1,6 +1,8 @@
 // Replacement for STS2RitsuLib, written from EVREVEL's calls: the framework entry points, the
-// attribute-driven registration of a mod assembly, owned keywords, unlock rules and hand outlines.
+// attribute-driven registration of a mod assembly (with its characters' ids), owned keywords, unlock
+// rules and hand outlines.
 using System.Reflection;
+using System.Text.RegularExpressions;
 using Godot;
 using MegaCrit.Sts2.Core.Entities.Cards;
 using MegaCrit.Sts2.Core.Logging;
@@ -54,6 +56,8 @@ namespace STS2RitsuLib.Interop
                 if (type.GetCustomAttribute<RegisterCharacterAttribute>() != null)
                 {
                     Register(type);
+                    ModContentRegistry.CharacterIds[type] =
+                        $"{modId}_CHARACTER_{Regex.Replace(type.Name, "(?<=[a-z0-9])(?=[A-Z])", "_")}".ToUpperInvariant();
                     foreach (var rule in type.GetCustomAttributes<CharacterEpochRuleAttribute>(true))
                         ModContentRegistry.AddUnlockRule(type, rule.IsMet, rule.EpochType);
                 }
@@ -120,6 +124,9 @@ namespace STS2RitsuLib.Content
 
         internal static readonly Dictionary<Type, Type> EpochGates = new();
         internal static readonly Dictionary<Type, EpochSlot> EpochSlots = new();
+
+        /// <summary>Each mod character's id, owned by its mod: MODID_CHARACTER_SNAKE_CASE_NAME.</summary>
+        internal static readonly Dictionary<Type, string> CharacterIds = new();
         private static readonly List<(Type Character, Func<RunSummary, bool> IsMet, Type Epoch)> UnlockRules = [];
 
         public static string GetQualifiedKeywordId(string modId, string keywordId) => $"{modId}_KEYWORD_{keywordId}".ToUpperInvariant();

@@ -1,6 +1,7 @@
 // Stand-in for the card game's API (MegaCrit.Sts2.*), written from EVREVEL's calls: runs (players,
-// seeded random streams, rooms), the run's end as reported to progress, and the progress itself
-// (obtained epochs and per-character win counts, in memory for this process).
+// seeded random streams, rooms), the run's end as reported to progress (each boss won completes an
+// act, and earns the character that act's epoch), and the progress itself (obtained epochs and
+// per-character win counts, in memory for this process).
 using MegaCrit.Sts2.Core.Combat;
 using MegaCrit.Sts2.Core.Entities.Cards;
 using MegaCrit.Sts2.Core.Entities.Creatures;
@@ -163,6 +164,9 @@ namespace MegaCrit.Sts2.Core.Runs
             CombatManager.Instance = null;
             foreach (var player in run.Players)
             {
+                // Each boss won completes an act; the character gets the act epochs of the acts completed.
+                for (var act = 1; act <= Math.Min(run.BossWins, 3); act++)
+                    UnlockState.Current.ObtainEpoch($"{player.Character.Id}{act + 1}_EPOCH");
                 var stats = UnlockState.Current.StatsFor(player.Character);
                 stats.EliteWins += run.EliteWins;
                 stats.BossWins += run.BossWins;
@@ -184,13 +188,22 @@ namespace MegaCrit.Sts2.Core.Unlocks
     /// <summary>The player's progress: the epochs obtained, as a save holds them.</summary>
     public class UnlockState
     {
-        private readonly HashSet<string> _epochs = [];
+        private readonly List<string> _epochs = [];
         private readonly Dictionary<string, CharacterStats> _stats = [];
 
         public static UnlockState Current { get; set; } = new();
 
+        /// <summary>The obtained epochs' ids, in the order they were obtained.</summary>
+        public IReadOnlyList<string> ObtainedEpochs => _epochs;
+
         public bool IsEpochObtained(string epochId) => _epochs.Contains(epochId);
-        public bool ObtainEpoch(string epochId) => _epochs.Add(epochId);
+
+        public bool ObtainEpoch(string epochId)
+        {
+            if (_epochs.Contains(epochId)) return false;
+            _epochs.Add(epochId);
+            return true;
+        }
 
         public CharacterStats StatsFor(CharacterModel character)
         {

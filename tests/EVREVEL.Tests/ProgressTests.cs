@@ -61,6 +61,24 @@ public class ProgressTests : GameTest
     }
 
     [Fact]
+    public void EachBossWonCompletesAnActAndEndrunNamesItsEpoch()
+    {
+        UnlockEvrevel();
+        Assert.DoesNotContain(Evrevel.CardPool.GetUnlockedCards(UnlockState.Current, CardMultiplayerConstraint.SingleplayerOnly), c => c is Mlmp);
+        Do("start EvrevelCharacter");
+        for (var boss = 0; boss < 3; boss++)
+        {
+            Do("combat boss Lord:7:1");
+            Do("card Mldj");
+            Play("Mldj", "0");
+        }
+        var said = Do("endrun lost");
+        EpochModel[] acts = [ModelDb.Get<EVREVELAct1Epoch>(), ModelDb.Get<EVREVELAct2Epoch>(), ModelDb.Get<EVREVELAct3Epoch>()];
+        Assert.Contains(string.Concat(acts.Select(epoch => $"epoch obtained: {epoch.Id}\n")), said);
+        Assert.Contains(Evrevel.CardPool.GetUnlockedCards(UnlockState.Current, CardMultiplayerConstraint.SingleplayerOnly), c => c is Mlmp);
+    }
+
+    [Fact]
     public void StoryHoldsItsEpochsInOrder()
     {
         var story = ModelDb.Get<EVREVELStory>();
