@@ -89,9 +89,13 @@ namespace MegaCrit.Sts2.Core.Commands
         public static Task<IEnumerable<DamageResult>> Damage(PlayerChoiceContext choiceContext, Creature target, decimal amount, ValueProp props, CardModel? cardSource) =>
             Damage(choiceContext, target, amount, props, cardSource?.Owner?.Creature, cardSource);
 
-        /// <summary>Deals damage: modifiers for powered attacks, then block (unless Unblockable), then HP.</summary>
+        /// <summary>
+        /// Deals damage: an enemy attack on a covered creature goes to its interceptor, then modifiers for
+        /// powered attacks, then block (unless Unblockable), then HP.
+        /// </summary>
         public static async Task<IEnumerable<DamageResult>> Damage(PlayerChoiceContext choiceContext, Creature target, decimal amount, ValueProp props, Creature? dealer, CardModel? cardSource)
         {
+            target = CoveredPower.Redirect(target, props, dealer);
             if (target.IsDead) return [];
             var damage = Hook.ModifyDamage(target, amount, props, dealer, cardSource);
             await Hook.BeforeDamageReceived(choiceContext, target, damage, props, dealer, cardSource);

@@ -1,7 +1,8 @@
 // Stand-in for the card game's API (MegaCrit.Sts2.*), written from EVREVEL's calls: the game's own
 // content that the mod names (Ironclad, the status card pool, Enthralled, the common powers, the
 // Knowledge Demon's choosable interface) as plain types, and a plain stand-in monster with an attack
-// intent set by the caller. The common powers do their usual arithmetic and nothing more.
+// intent set by the caller. The common powers do their usual arithmetic and nothing more; Intercept
+// and Covered redirect enemy attacks.
 using Godot;
 using MegaCrit.Sts2.Core.Combat;
 using MegaCrit.Sts2.Core.Commands;
@@ -72,16 +73,28 @@ namespace MegaCrit.Sts2.Core.Models.Powers
         }
     }
 
-    public sealed class InterceptPower : PowerModel
+    /// <summary>A buff that wears off when its owner's side starts its next turn.</summary>
+    public abstract class UntilSideTurnStartPower : PowerModel
     {
         public override PowerType Type => PowerType.Buff;
         public override PowerStackType StackType => PowerStackType.Counter;
+
+        public override Task AfterSideTurnStart(CombatSide side, IReadOnlyList<Creature> participants, ICombatState combatState) =>
+            side == Owner.Side ? PowerCmd.Remove(this) : Task.CompletedTask;
     }
 
-    public sealed class CoveredPower : PowerModel
+    /// <summary>Its owner takes the enemy attacks aimed at a covered ally (see CreatureCmd.Damage).</summary>
+    public sealed class InterceptPower : UntilSideTurnStartPower;
+
+    /// <summary>Enemy attacks aimed at its owner hit a living ally with Intercept instead.</summary>
+    public sealed class CoveredPower : UntilSideTurnStartPower
     {
-        public override PowerType Type => PowerType.Buff;
-        public override PowerStackType StackType => PowerStackType.Counter;
+        /// <summary>The creature that an attack aimed at <paramref name="target"/> really hits.</summary>
+        internal static Creature Redirect(Creature target, ValueProp props, Creature? dealer) =>
+            props.IsPoweredAttack() && dealer != null && dealer.Side != target.Side && target.HasPower<CoveredPower>()
+            && target.CombatState?.Creatures.FirstOrDefault(c => c != target && c.Side == target.Side && c.IsAlive && c.HasPower<InterceptPower>()) is { } interceptor
+                ? interceptor
+                : target;
     }
 }
 

@@ -1,10 +1,13 @@
 using EVREVEL.Scripts;
 using EVREVEL.Scripts.Cards;
 using EVREVEL.Scripts.Powers;
+using MegaCrit.Sts2.Core.Commands;
 using MegaCrit.Sts2.Core.Entities.Creatures;
+using MegaCrit.Sts2.Core.GameActions.Multiplayer;
 using MegaCrit.Sts2.Core.Models;
 using MegaCrit.Sts2.Core.Models.Powers;
 using MegaCrit.Sts2.Core.Unlocks;
+using MegaCrit.Sts2.Core.ValueProps;
 using Xunit;
 
 namespace EVREVEL.Tests;
@@ -68,6 +71,21 @@ public class CoopAndDebugCardTests : GameTest
         var (guard, guarded) = Me.HasPower<InterceptPower>() ? (Me, Ally) : (Ally, Me);
         Assert.Equal((1, 90, 0), (guard.GetPowerAmount<InterceptPower>(), guard.GetPowerAmount<Mlmmtz>(), guard.GetPowerAmount<CoveredPower>()));
         Assert.Equal((1, 0, 0), (guarded.GetPowerAmount<CoveredPower>(), guarded.GetPowerAmount<InterceptPower>(), guarded.GetPowerAmount<Mlmmtz>()));
+    }
+
+    [Fact]
+    public void InterceptTakesTheEnemyAttackOnTheCoveredPlayerUntilTheSideTurnStarts()
+    {
+        UnlockEvrevel();
+        Do("start EvrevelCharacter,EvrevelCharacter 0 2");
+        Do("combat monster Slime:50:3");
+        Do("card Soltadex03");
+        Play("Soltadex03", "ally1"); // seed 2 rolls the normal branch: you intercept, the ally is covered
+        Assert.True(Me.HasPower<InterceptPower>() && Ally.HasPower<CoveredPower>());
+        CreatureCmd.Damage(new ThrowingPlayerChoiceContext(), Ally, 3, ValueProp.Move, Enemy(), null).Wait();
+        Assert.Equal((69, 0, 70, 2), (Me.CurrentHp, Me.Block, Ally.CurrentHp, Ally.Block));
+        Do("end");
+        Assert.DoesNotContain(Game.Combat!.State.Creatures, c => c.HasPower<InterceptPower>() || c.HasPower<CoveredPower>());
     }
 
     [Fact]
