@@ -11,6 +11,7 @@ using MegaCrit.Sts2.Core.CardSelection;
 using MegaCrit.Sts2.Core.Commands;
 using MegaCrit.Sts2.Core.Entities.Cards;
 using MegaCrit.Sts2.Core.Entities.Creatures;
+using MegaCrit.Sts2.Core.Entities.Players;
 using MegaCrit.Sts2.Core.GameActions.Multiplayer;
 using MegaCrit.Sts2.Core.HoverTips;
 using MegaCrit.Sts2.Core.Localization.DynamicVars;
@@ -210,6 +211,16 @@ public class Csqmtl(
     }
 
     
+    /// <summary>
+    /// At the start of the owner's turn, the per-turn cost that ran out is reapplied.
+    /// </summary>
+    public override Task AfterPlayerTurnStart(PlayerChoiceContext choiceContext, Player player) {
+        if (player != Owner) return Task.CompletedTask;
+
+        RefreshCost();
+        return Task.CompletedTask;
+    }
+
     /// <summary>
     /// After each of the owner's other plays, the per-turn cost is reapplied.
     /// </summary>

@@ -204,7 +204,7 @@ public class Mlcsyq1(
         {
             return;
         }
-        // Snapshot taken once, so every hit picks from the enemies alive at this point.
+        // With no hittable enemy at this point there are no hits at all.
         var hittableEnemies = CombatState.HittableEnemies.ToList();
         if (hittableEnemies.Count == 0)
         {
@@ -215,6 +215,10 @@ public class Mlcsyq1(
         PlayRandomStartSound();
         for (int i = 0; i < cursePaidAmount; i++)
         {
+            // Hittable enemies are fetched again on every hit, since an earlier hit may have
+            // killed a target. The loop stops early once none remain.
+            hittableEnemies = CombatState.HittableEnemies.ToList();
+            if (hittableEnemies.Count == 0) break;
 
             var targetEnemy = hittableEnemies[random.Next(hittableEnemies.Count)];
 

@@ -220,15 +220,6 @@ public class Mljdnz : ModCardTemplate
                 actualBleedAmount,
                 Owner.Creature,
                 this);
-            
-            // The target also gains strength equal to the bleed just applied.
-            await PowerCmd.Apply<StrengthPower>(
-                choiceContext,
-                cardPlay.Target,
-                actualBleedAmount,
-                Owner.Creature,
-                this);
-
         }
 
     }

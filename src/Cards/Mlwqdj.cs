@@ -59,7 +59,10 @@ public class Mlwqdj : ModCardTemplate
                         // 3. 核心逻辑：取两者的较小值
                         // 如果有 10 个诅咒，但卡牌只记 4 个，就按 4 算伤害。
                         // 如果万一有 2 个诅咒，也只按 2 算伤害。
-                        int curseCountForCalc = Math.Min(actualOwnedCurses, maxAllowedCurses);
+                        // With Mlwqjp every stack held counts, as in OnPlay.
+                        int curseCountForCalc = card.Owner.GetRelic<Mlwqjp>() != null
+                            ? actualOwnedCurses
+                            : Math.Min(actualOwnedCurses, maxAllowedCurses);
 
                         // 4. 返回这个修正后的数值
                         return curseCountForCalc;

@@ -145,6 +145,15 @@ public class Mlmlbf : ModCardTemplate
             this
         );
 
+        // The converted Mlml is spent.
+        await PowerCmd.Apply<Mlml>(
+            choiceContext,
+            player.Creature,
+            -gain,
+            player.Creature,
+            this
+        );
+
         var creatureNode = NCombatRoom.Instance?.GetCreatureNode(player.Creature);
         if (creatureNode != null)
         {

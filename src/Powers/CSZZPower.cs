@@ -129,6 +129,9 @@ public class Cszzpower : ModPowerTemplate
     {
         CardModel card = cardPlay.Card;
         
+        if (card.Owner.Creature != Owner)
+            return;
+
         if (!HasModifiedMarker(card))
             return;
         

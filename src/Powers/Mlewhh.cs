@@ -307,8 +307,14 @@ namespace EVREVEL.Scripts.Powers
                 return;
             }
 
-            // Only gains of Mlyq or Mlnl1 are multiplied; losses and zero changes are left alone.
+            // Only the owner's gains of Mlyq or Mlnl1 are multiplied; losses and zero changes are
+            // left alone.
             if (!(power is Mlyq) && !(power is Mlnl1))
+            {
+                return;
+            }
+
+            if (power.Owner != Owner)
             {
                 return;
             }

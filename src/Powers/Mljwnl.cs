@@ -98,6 +98,16 @@ namespace EVREVEL.Scripts.Powers
             return new decimal(2);
         }
 
+        /// <summary>
+        /// A flag left by a damage preview is dropped when a play starts, so only a hit of this
+        /// play can spend a stack.
+        /// </summary>
+        public override Task BeforeCardPlayed(CardPlay cardPlay)
+        {
+            _didDoubleThisAttack = false;
+            return Task.CompletedTask;
+        }
+
         // mljwnl: 打出带有 Mlfl 的牌且本能力已使伤害翻倍时，降一层
         public override async Task AfterCardPlayed(PlayerChoiceContext context, CardPlay cardPlay)
         {

@@ -131,19 +131,12 @@ public class Mlyw : ModRelicTemplate
 
     public override bool ShouldTakeExtraTurn(Player player)
     {
-        // Two or more Mlewhh stacks grant an extra turn and spend one stack.
+        // Two or more Mlewhh stacks grant an extra turn; AfterTakingExtraTurn spends one stack.
         if (player == Owner && player.Creature != null)
         {
             int currentStacks = player.Creature.GetPowerAmount<EVREVEL.Scripts.Powers.Mlewhh>();
             if (currentStacks >= 2)
             {
-                var choiceContext = new ThrowingPlayerChoiceContext();
-                // The hook is synchronous, so the decrement runs as a task that isn't awaited. It
-                // may not have finished when the extra turn begins.
-                Task.Run(async () =>
-                {
-                    await PowerCmd.Apply<EVREVEL.Scripts.Powers.Mlewhh>(choiceContext, player.Creature, -1, player.Creature, null!);
-                });
                 return true;
             }
         }
@@ -157,8 +150,8 @@ public class Mlyw : ModRelicTemplate
 
         int currentStacks = Owner.Creature.GetPowerAmount<Mlewhh>();
         
-        // Only a lone stack is removed at side end. Two or more are left for ShouldTakeExtraTurn
-        // to consume.
+        // Only a lone stack is removed at side end. Two or more are left for the extra turn to
+        // consume.
         if (currentStacks == 1)
         {
             await PowerCmd.Apply<Mlewhh>(choiceContext, Owner.Creature, -1, Owner.Creature, null!);
@@ -170,6 +163,7 @@ public class Mlyw : ModRelicTemplate
         if (player != Owner)
             return;
 
-        await Task.CompletedTask;
+        var choiceContext = new ThrowingPlayerChoiceContext();
+        await PowerCmd.Apply<EVREVEL.Scripts.Powers.Mlewhh>(choiceContext, player.Creature, -1, player.Creature, null!);
     }
 }

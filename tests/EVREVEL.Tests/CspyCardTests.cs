@@ -227,6 +227,12 @@ public class CspyCardTests : GameTest
         Answers.Enqueue("choose");
         Play("Csqmtl");
         Assert.Equal((mid + 4, 14, 3), (Exhausted(second), Piles.Hand.Cards.Count, Piles.Energy));
+
+        Do("power player Mlnl1 0"); // no new curse at turn start, so only the turn start sets the cost
+        Do("card Csqmtl");
+        CardPileCmd.Add(Piles.Hand.Cards[^1], PileType.Draw, CardPilePosition.Top).Wait();
+        Do("end");
+        Assert.Contains("Csqmtl (0)", Do("state"));
     }
 
     [Fact]

@@ -47,7 +47,7 @@ public class PowerTests : GameTest
     }
 
     [Fact]
-    public void MlewhhMultipliesMlyqGainsOfAnyCreatureWhileAnEnemyLives()
+    public void MlewhhMultipliesItsOwnersMlyqGainsWhileAnEnemyLives()
     {
         QuietFight("Slime:7:0", "Bat:7:0");
         Do("power player Mlewhh 1");
@@ -55,7 +55,7 @@ public class PowerTests : GameTest
         Play("Mlzw");
         Assert.Equal(9, Me.GetPowerAmount<Mlyq>());
         Do("power 0 Mlyq 2");
-        Assert.Equal((11, 2), (Me.GetPowerAmount<Mlyq>(), Enemy().GetPowerAmount<Mlyq>()));
+        Assert.Equal((9, 2), (Me.GetPowerAmount<Mlyq>(), Enemy().GetPowerAmount<Mlyq>()));
         Do("card Mldj");
         Play("Mldj", "0");
         Assert.Equal(1, Me.GetPowerAmount<Mlewhh>());

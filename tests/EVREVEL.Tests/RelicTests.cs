@@ -78,8 +78,7 @@ public class RelicTests : GameTest
         Fight("A:200:5");
         Do("power player Mlewhh 2");
         Do("end");
-        Assert.Equal((2, 70), (Game.Combat!.State.Round, Me.CurrentHp));
-        Assert.True(SpinWait.SpinUntil(() => Me.GetPowerAmount<Mlewhh>() == 1, 1000));
+        Assert.Equal((2, 70, 1), (Game.Combat!.State.Round, Me.CurrentHp, Me.GetPowerAmount<Mlewhh>()));
 
         Do("power player Mlml 20");
         for (var i = 0; i < 6; i++) Add("Mlwxmq");
@@ -140,9 +139,9 @@ public class RelicTests : GameTest
         Assert.Equal(3, relic.DisplayAmount);
         Do("combat monster B:50:0");
         Add("Mlmlbf");
-        Assert.Equal((4, 2), (relic.DisplayAmount, Mana));
+        Assert.Equal((4, 0), (relic.DisplayAmount, Mana));
         Add("Mlmlbf");
-        Assert.Equal((0, 9), (relic.DisplayAmount, Mana));
+        Assert.Equal((0, 9), (relic.DisplayAmount, Me.GetPowerAmount<StrengthPower>())); // 2, then the 7 it gives first
     }
 
     [Fact]

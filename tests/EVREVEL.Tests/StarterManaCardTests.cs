@@ -65,12 +65,11 @@ public class StarterManaCardTests : GameTest
     }
 
     [Fact]
-    public void MlmlbfTurnsManaIntoStrengthWithoutSpendingIt()
+    public void MlmlbfTurnsAllManaIntoStrength()
     {
         Ready("Slime:50:0", 4, "Mlmlbf", "Mlmlbf +");
         Play("Mlmlbf");
-        Assert.Equal((4, 4, 4), (Me.GetPowerAmount<StrengthPower>(), Me.GetPowerAmount<Mlmlbfbnl>(), Mana));
-        Do("power player Mlml 0");
+        Assert.Equal((4, 4, 0), (Me.GetPowerAmount<StrengthPower>(), Me.GetPowerAmount<Mlmlbfbnl>(), Mana));
         Play("Mlmlbf");
         Assert.Equal((4, 4), (Me.GetPowerAmount<StrengthPower>(), Me.GetPowerAmount<Mlmlbfbnl>()));
         Assert.IsType<Mlmlbf>(Assert.Single(Piles.Exhaust.Cards));
@@ -466,15 +465,15 @@ public class StarterManaCardTests : GameTest
     }
 
     [Fact]
-    public void MljdnzTakesAShareOfHpAndGivesBleedAndStrength()
+    public void MljdnzTakesAShareOfHpAndGivesBleed()
     {
         Ready("A:100:0 B:100:0", 0, "Mljdnz");
         Play("Mljdnz", "0");
-        Assert.Equal((75, 12, 12), (Enemy(0).CurrentHp, Enemy(0).GetPowerAmount<Mllxnl>(), Enemy(0).GetPowerAmount<StrengthPower>()));
+        Assert.Equal((75, 12, 0), (Enemy(0).CurrentHp, Enemy(0).GetPowerAmount<Mllxnl>(), Enemy(0).GetPowerAmount<StrengthPower>()));
         Do("end");
         Hand(0, "Mljdnz +");
         Play("Mljdnz", "1");
-        Assert.Equal((65, 11, 11, 1), (Enemy(1).CurrentHp, Enemy(1).GetPowerAmount<Mllxnl>(), Enemy(1).GetPowerAmount<StrengthPower>(), Piles.Energy));
+        Assert.Equal((65, 11, 0, 1), (Enemy(1).CurrentHp, Enemy(1).GetPowerAmount<Mllxnl>(), Enemy(1).GetPowerAmount<StrengthPower>(), Piles.Energy));
     }
 
     [Fact]

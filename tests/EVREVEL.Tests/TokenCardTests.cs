@@ -192,6 +192,18 @@ public class TokenCardTests : GameTest
     }
 
     [Fact]
+    public void Mlcsyq1SpendsNoHitOnAnEnemyAnEarlierHitKilled()
+    {
+        Calm("Slime:50:0 Bat:1:0");
+        var (slime, bat) = (Enemy(0), Enemy(1));
+        Do("card Mlcsyq1");
+        Do("power player Mlyq 10");
+        Do("power player Mlml 0");
+        Play("Mlcsyq1"); // ten hits of 1 at random living enemies
+        Assert.Equal(10, 50 - slime.CurrentHp + 1 - bat.CurrentHp);
+    }
+
+    [Fact]
     public void Mlcsyq2GivesMlnl1AtTurnEndAndWithMlbxzjTakesMlyq()
     {
         Calm();
