@@ -60,7 +60,7 @@ public class Mlwqdj : ModCardTemplate
                         // 如果有 10 个诅咒，但卡牌只记 4 个，就按 4 算伤害。
                         // 如果万一有 2 个诅咒，也只按 2 算伤害。
                         // With Mlwqjp every stack held counts, as in OnPlay.
-                        int curseCountForCalc = card.Owner.GetRelic<Mlwqjp>() != null
+                        int curseCountForCalc = card is Mlwqdj mlwqdjCard && mlwqdjCard.HasMlwqjpRelic()
                             ? actualOwnedCurses
                             : Math.Min(actualOwnedCurses, maxAllowedCurses);
 

@@ -164,6 +164,6 @@ public class Mlyw : ModRelicTemplate
             return;
 
         var choiceContext = new ThrowingPlayerChoiceContext();
-        await PowerCmd.Apply<EVREVEL.Scripts.Powers.Mlewhh>(choiceContext, player.Creature, -1, player.Creature, null!);
+        await PowerCmd.Apply<Mlewhh>(choiceContext, Owner.Creature, -1, Owner.Creature, null!);
     }
 }
