@@ -215,9 +215,9 @@ public class Cscrzs : ModCardTemplate
             // stays in the discard pile.
             for (int i = 0; i < copyCount; i++)
             {
-                CardModel globalCard = selected.CreateClone();
+                CardModel clonedCard = selected.CreateClone();
                 CardCmd.PreviewCardPileAdd(
-                    await CardPileCmd.AddGeneratedCardToCombat(globalCard, PileType.Draw, Owner),
+                    await CardPileCmd.AddGeneratedCardToCombat(clonedCard, PileType.Draw, Owner),
                     1.5f
                 );
             }

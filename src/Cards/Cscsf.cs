@@ -162,7 +162,7 @@ public class Cscsf :  ModCardTemplate
 
 		await CreatureCmd.GainBlock(Owner.Creature, DynamicVars.Block, cardPlay, false);
 		
-		await PowerCmd.Apply<Cscsfpower>(choiceContext, Owner.Creature, 1, Owner.Creature, this);
+		await PowerCmd.Apply<Cscsfpower>(choiceContext, Owner.Creature, addPowerAmount, Owner.Creature, this);
 
 		var count = (int)DynamicVars.Cards.BaseValue;
 		// Adds Cards-many Cszz to hand, two by default; upgrading changes only the block, from 11

@@ -93,8 +93,8 @@ private void PlayHorizontalLinesEffect()
 {
 	Color color = new Color("FF69B4");
 	// With fast mode on the lines last 0.8 + 8 × 0.2 = 2.4 seconds, otherwise 0.8 + 8 × 0.3 = 3.2.
-	double num = SaveManager.Instance.PrefsSave.FastMode != FastModeType.None ? 0.2 : 0.3;
-	double duration = 0.8 + 8.0 * num;
+	double lineInterval = SaveManager.Instance.PrefsSave.FastMode != FastModeType.None ? 0.2 : 0.3;
+	double duration = 0.8 + 8.0 * lineInterval;
 	
 	NCombatRoom.Instance?.CombatVfxContainer?.AddChildSafely(
 		NHorizontalLinesVfx.Create(color, duration, true));
@@ -130,12 +130,12 @@ private void PlayHorizontalLinesEffect()
 	}
 	// Each qualifying play lowers the cost by the current Mlyq amount for this combat; with Mlyq
 	// at 4, a cost of 44 drops to 40.
-	var decreaseamount = Owner.Creature.GetPowerAmount<Mlyq>();
-	if (decreaseamount <= 0)
+	var decreaseAmount = Owner.Creature.GetPowerAmount<Mlyq>();
+	if (decreaseAmount <= 0)
 	{
 		return;
 	}
-	EnergyCost.AddThisCombat(-decreaseamount, false);
+	EnergyCost.AddThisCombat(-decreaseAmount, false);
 }
 
 	protected override async Task OnPlay(PlayerChoiceContext choiceContext, CardPlay cardPlay)

@@ -212,7 +212,7 @@ namespace EVREVEL.Scripts.Cards
             // 抽牌
             await CardPileCmd.Draw(choiceContext, DynamicVars.Cards.BaseValue, Owner, false);
 
-            await PowerCmd.Apply<Cszzpower>(choiceContext, Owner.Creature, decimal.One, Owner.Creature, this);
+            await PowerCmd.Apply<Cszzpower>(choiceContext, Owner.Creature, GrantedCszzpowerAmount, Owner.Creature, this);
 
             // Only the second and later plays of this card type in a turn exhaust cards.
             if (currentPlayIndex >= ResolveTriggerPlayCount)

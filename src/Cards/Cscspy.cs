@@ -27,7 +27,7 @@ namespace EVREVEL.Scripts.Cards
         // 常量默认赋值
         protected override IEnumerable<DynamicVar> CanonicalVars => new DynamicVar[]
         {
-            new CardsVar(3)
+            new CardsVar(BaseAmount)
         };
 
         /// <summary>

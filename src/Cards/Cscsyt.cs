@@ -139,7 +139,7 @@ namespace EVREVEL.Scripts.Cards
 
             // Energy is gained before block and the pile check, so the energy arrives even when
             // the copies get exhausted.
-            await PlayerCmd.GainEnergy((decimal)this._energyGain, Owner);
+            await PlayerCmd.GainEnergy(this._energyGain, Owner);
             
             await CreatureCmd.GainBlock(Owner.Creature, DynamicVars.Block, cardPlay, false);
     

@@ -47,18 +47,17 @@ public class Cshcmy : ModCardTemplate
     [
         new IntVar("Recycle", recycleCount), // 消耗堆回收数量
         new CardsVar(drawCount), // 抽牌数量
-        ModCardVars.Computed("ManaCost", 1, (card, _) => // 实际消耗：1 费用（魔力足够时）
+        ModCardVars.Computed("ManaCost", BaseManaCost, (card, _) => // 实际消耗：1 费用（魔力足够时）
         {
             // With no card instance there is no owner to read powers from, so the preview falls
             // back to the full cost of 1.
-            if (card == null) return 1;
+            if (card == null) return BaseManaCost;
             var creature = card.Owner?.Creature;
-            var basePowerAmount = 1;
-            if (creature == null) return basePowerAmount;
+            if (creature == null) return BaseManaCost;
             var mlxhtzPower = creature.GetPowerAmount<Mlxhtz>();
             // Mirrors GetActualManaCost so the shown cost matches what OnPlay deducts; with Mlxhtz
             // at 1 or more the cost is 0, and it never goes negative.
-            return mlxhtzPower > 0 ? Math.Max(0, basePowerAmount - mlxhtzPower) : basePowerAmount;
+            return mlxhtzPower > 0 ? Math.Max(0, BaseManaCost - mlxhtzPower) : BaseManaCost;
         })
     ];
 
@@ -147,8 +146,8 @@ public class Cshcmy : ModCardTemplate
         // this point; if it falls short, the animation and effects have already played but nothing
         // is paid or recycled.
         var actualCost = GetActualManaCost();
-        var powerAmount = Owner.Creature.GetPowerAmount<Mlml>();
-        if (powerAmount < actualCost) return;
+        var currentMana = Owner.Creature.GetPowerAmount<Mlml>();
+        if (currentMana < actualCost) return;
 
         // Paying mana is done by applying a negative amount of Mlml; with a cost of 0 this applies
         // 0.
@@ -164,17 +163,16 @@ public class Cshcmy : ModCardTemplate
 
         // The exhaust pile is copied so that cards can be removed from the local list while
         // CardPileCmd moves them.
-        var gdCards = exhaustPile.Cards.ToList();
+        var exhaustedCards = exhaustPile.Cards.ToList();
         // Takes at most the number of exhausted cards: with Recycle 3 and 2 exhausted cards, both
         // return; an empty pile returns none and the card still draws.
-        int recycleAmt = Math.Min((int)DynamicVars["Recycle"].BaseValue, gdCards.Count);
+        int recycleAmt = Math.Min((int)DynamicVars["Recycle"].BaseValue, exhaustedCards.Count);
         for (int i = 0; i < recycleAmt; i++)
         {
-            var selectPool = gdCards;
-            var card = rng.NextItem(selectPool);
+            var card = rng.NextItem(exhaustedCards);
             if (card == null) continue;
             // Removing the pick means no card is chosen twice within this play.
-            selectPool.Remove(card);
+            exhaustedCards.Remove(card);
             await CardPileCmd.Add(card, PileType.Draw, CardPilePosition.Random);
         }
 

@@ -48,18 +48,17 @@ public class Csjchx : ModCardTemplate
     protected override IEnumerable<DynamicVar> CanonicalVars =>
     [
         new DamageVar(_damageAmount, ValueProp.Move),
-        new EdbhVar(3),
-        ModCardVars.Computed("ManaCost", 2, (card, _) =>
+        new EdbhVar(resolveExhaustTotalCount),
+        ModCardVars.Computed("ManaCost", BaseManaCost, (card, _) =>
         {
             // Without a card instance the preview shows the full cost of 2.
-            if (card == null) return 2;
+            if (card == null) return BaseManaCost;
             var creature = card.Owner?.Creature;
-            var basePowerAmount = 2;
-            if (creature == null) return basePowerAmount;
+            if (creature == null) return BaseManaCost;
             var mlxhtzPower = creature.GetPowerAmount<Mlxhtz>();
             // Same formula as GetActualManaCost: Mlxhtz 1 gives a cost of 1, and 2 or more gives
             // 0.
-            return mlxhtzPower > 0 ? Math.Max(0, basePowerAmount - mlxhtzPower) : basePowerAmount;
+            return mlxhtzPower > 0 ? Math.Max(0, BaseManaCost - mlxhtzPower) : BaseManaCost;
         })
     ];
 
@@ -176,8 +175,8 @@ public class Csjchx : ModCardTemplate
         // Mana is checked and paid before any animation, so a short play ends with no effect at
         // all.
         var actualCost = GetActualManaCost();
-        var powerAmount = Owner.Creature.GetPowerAmount<Mlml>();
-        if (powerAmount < actualCost) return;
+        var currentMana = Owner.Creature.GetPowerAmount<Mlml>();
+        if (currentMana < actualCost) return;
 
         await PowerCmd.Apply<Mlml>(choiceContext, Owner.Creature, -actualCost, Owner.Creature, this);
 

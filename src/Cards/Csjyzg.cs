@@ -102,8 +102,8 @@ public class Csjyzg(
         player.Finished += () => player.QueueFree();
 
         // Outside a combat room there is no parent, so the player is never added to the tree.
-        var comtRoot = NCombatRoom.Instance;
-        comtRoot?.AddChildSafely(player);
+        var combatRoom = NCombatRoom.Instance;
+        combatRoom?.AddChildSafely(player);
         player.Play();
     }
 

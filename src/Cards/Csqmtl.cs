@@ -101,8 +101,8 @@ public class Csqmtl(
         player.Stream = sound;
         player.Finished += () => player.QueueFree();
 
-        var comtRoot = NCombatRoom.Instance;
-        comtRoot?.AddChildSafely(player);
+        var combatRoom = NCombatRoom.Instance;
+        combatRoom?.AddChildSafely(player);
         player.Play();
     }
 
@@ -286,7 +286,7 @@ public class Csqmtl(
         );
 
         // Choosing not to discard, or having an empty hand, also leads to the exhaust.
-        if(discardedCspyCount < 1){
+        if(discardedCspyCount < ResolveRequiredCspyCount){
             await ExhaustRandomResolveCardsFromDrawAndDiscard(
                 choiceContext, 
                 ResolveExhaustTotalCount

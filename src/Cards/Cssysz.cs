@@ -87,8 +87,8 @@ public class Cssysz(
         player.Stream = sound;
         player.Finished += () => player.QueueFree();
 
-        var comtRoot = NCombatRoom.Instance;
-        comtRoot?.AddChildSafely(player);
+        var combatRoom = NCombatRoom.Instance;
+        combatRoom?.AddChildSafely(player);
         player.Play();
     }
 

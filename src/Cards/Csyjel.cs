@@ -74,7 +74,7 @@ public class Csyjel : ModCardTemplate
             }
             int totalDamage = 0;
             int currentStacks = totalStacks;
-            decimal currentHp = (decimal)target.CurrentHp;
+            decimal currentHp = target.CurrentHp;
             while (currentStacks > 0 && currentHp > 0M)
             {
                 // Each hit deals stacks/2 percent of current health, rounded up, at least 1. With
@@ -95,7 +95,7 @@ public class Csyjel : ModCardTemplate
                 currentStacks -= reduceAmount;
                 if (currentStacks < 0) currentStacks = 0;
             }
-            return (decimal)totalDamage;
+            return totalDamage;
         })
     ];
 

@@ -143,13 +143,12 @@ public class Mlkgpb : ModCardTemplate
         {
             if (card == null)
                 return BaseManaCost;
-            int baseCost = BaseManaCost;
             Creature creature = card.Owner?.Creature;
             if (creature == null)
-                return baseCost;
+                return BaseManaCost;
             int reduction = creature.GetPowerAmount<Mlxhtz>();
             // With the base of 4 and 1 Mlxhtz stack the cost is 3; 4 or more stacks make it free.
-            return reduction > 0 ? Math.Max(0, baseCost - reduction) : baseCost;
+            return reduction > 0 ? Math.Max(0, BaseManaCost - reduction) : BaseManaCost;
         }, null),
         new BsjsVar(BaseApplyAmount)
     ];
@@ -175,8 +174,7 @@ public class Mlkgpb : ModCardTemplate
             if (blockingCards > 0)
                 return false;
             int currentMana = Owner.Creature.GetPowerAmount<Mlml>();
-            int actualCost = GetActualManaCost();
-            return currentMana >= actualCost;
+            return currentMana >= GetActualManaCost();
         }
     }
 

@@ -49,14 +49,13 @@ namespace EVREVEL.Scripts.Cards
                         // The preview can be computed with no card or no owner, such as in the
                         // card library, so the full base cost is shown then.
                         if (card == null) return BaseManaCost;
-                        int baseCost = BaseManaCost;
-                        var owner = card.Owner?.Creature;
-                        if (owner == null) return baseCost;
-                        int powerLevel = owner.GetPowerAmount<Mlxhtz>();
+                        var ownerCreature = card.Owner?.Creature;
+                        if (ownerCreature == null) return BaseManaCost;
+                        int powerLevel = ownerCreature.GetPowerAmount<Mlxhtz>();
                         // Each level of the power lowers the cost by one and the cost never drops
                         // below zero. For example, 4 levels give 15 - 4 = 11, and 20 levels give
                         // 0.
-                        return powerLevel > 0 ? Math.Max(0, baseCost - powerLevel) : baseCost;
+                        return powerLevel > 0 ? Math.Max(0, BaseManaCost - powerLevel) : BaseManaCost;
                     })
             }
         ];
@@ -134,8 +133,7 @@ namespace EVREVEL.Scripts.Cards
             var vfx = NSmokyVignetteVfx.Create(vignetteColor, vignetteColor);
             if (vfx != null)
             {
-                var nrun = NRun.Instance;
-                nrun?.GlobalUi.AddChildSafely(vfx);
+                NRun.Instance?.GlobalUi.AddChildSafely(vfx);
             }
             VfxCmd.PlayFullScreenInCombat("vfx/vfx_dramatic_entrance_fullscreen", Owner.Creature);
         }
@@ -166,8 +164,8 @@ namespace EVREVEL.Scripts.Cards
             }
             // This flag records whether any health was paid and is read again at the end to apply
             // the debuffs, so it must stay fixed from this point on.
-            bool needVignetteEffect = requiredHpLoss > 0;
-            if (needVignetteEffect)
+            bool paidWithHp = requiredHpLoss > 0;
+            if (paidWithHp)
             {
                 VfxCmd.PlayOnCreatureCenter(Owner.Creature, "vfx/vfx_bloody_impact");
                 await CreatureCmd.Damage(
@@ -230,7 +228,7 @@ namespace EVREVEL.Scripts.Cards
                 await CardCmd.Exhaust(choiceContext, card);
             }
 
-            if (needVignetteEffect)
+            if (paidWithHp)
             {
                 // The three debuffs of 3 each are applied only when health was paid. Spending
                 // stacks alone never triggers them.

@@ -104,13 +104,13 @@ public class Mlcs01() : ModCardTemplate(energyCost, type, rarity, targetType, sh
 	/// </summary>
 	private int GetActualManaCost()
 	{
-		int baseCost = BaseManaCost;
+		int cost = BaseManaCost;
 		int reducePower = Owner.Creature.GetPowerAmount<Mlxhtz>();
 		if (reducePower > 0)
 		{
-			baseCost = Math.Max(0, baseCost - reducePower);
+			cost = Math.Max(0, cost - reducePower);
 		}
-		return baseCost;
+		return cost;
 	}
 
 	protected override bool IsPlayable

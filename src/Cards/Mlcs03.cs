@@ -101,13 +101,13 @@ public class Mlcs03() : ModCardTemplate(energyCost, type, rarity, targetType, sh
 	/// </summary>
 	private int GetActualManaReduce()
 	{
-		int baseReduce = BaseManaReduce;
+		int reduce = BaseManaReduce;
 		int reducePower = Owner.Creature.GetPowerAmount<Mlxhtz>();
 		if (reducePower > 0)
 		{
-			baseReduce = Math.Max(0, baseReduce - reducePower);
+			reduce = Math.Max(0, reduce - reducePower);
 		}
-		return baseReduce;
+		return reduce;
 	}
 
 	protected override bool IsPlayable
