@@ -123,10 +123,10 @@ public class Mlcs04() : ModCardTemplate(energyCost, type, rarity, targetType, sh
         var actualReduce = BaseManaReduce;
 
         // 如果有兰波精通（Mlxhtz），每层抵消1层减费效果
-        var lampProficiency = Owner.Creature.GetPowerAmount<Mlxhtz>();
-        if (lampProficiency > 0)
+        var mlxhtzStacks = Owner.Creature.GetPowerAmount<Mlxhtz>();
+        if (mlxhtzStacks > 0)
         {
-            actualReduce = Math.Max(0, actualReduce - lampProficiency);
+            actualReduce = Math.Max(0, actualReduce - mlxhtzStacks);
         }
 
         return actualReduce;
@@ -188,7 +188,7 @@ public class Mlcs04() : ModCardTemplate(energyCost, type, rarity, targetType, sh
         }
 
         // 施加"回合结束减盾"Power
-        await PowerCmd.Apply<Mlyq>(choiceContext, Owner.Creature, 2, Owner.Creature, this);
+        await PowerCmd.Apply<Mlyq>(choiceContext, Owner.Creature, CurseIncrease, Owner.Creature, this);
     }
 
     public override async Task OnEnqueuePlayVfx(Creature? target)

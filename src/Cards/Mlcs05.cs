@@ -123,10 +123,10 @@ public class Mlcs05() : ModCardTemplate(energyCost, type, rarity, targetType, sh
         var actualReduce = BaseManaReduceOnPlay;
 
         // 如果有兰波精通（Mlxhtz），每层抵消1层打出时的减费效果
-        var lampProficiency = Owner.Creature.GetPowerAmount<Mlxhtz>();
-        if (lampProficiency > 0)
+        var mlxhtzStacks = Owner.Creature.GetPowerAmount<Mlxhtz>();
+        if (mlxhtzStacks > 0)
         {
-            actualReduce = Math.Max(0, actualReduce - lampProficiency);
+            actualReduce = Math.Max(0, actualReduce - mlxhtzStacks);
         }
 
         return actualReduce;
@@ -174,7 +174,7 @@ public class Mlcs05() : ModCardTemplate(energyCost, type, rarity, targetType, sh
         await CreatureCmd.TriggerAnim(Owner.Creature, "hurt", Owner.Character.CastAnimDelay);
 
         // "每回合结束去3盾"
-        await PowerCmd.Apply<Mlyq>(choiceContext, Owner.Creature, 3, Owner.Creature, this);
+        await PowerCmd.Apply<Mlyq>(choiceContext, Owner.Creature, CurseIncrease, Owner.Creature, this);
 
         // 获取当前法力
         var currentMana = Owner.Creature.GetPowerAmount<Mlml>();

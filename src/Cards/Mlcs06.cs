@@ -118,10 +118,10 @@ public class Mlcs06() : ModCardTemplate(energyCost, type, rarity, targetType, sh
         var actualCost = BaseManaCost;
 
         // 如果有兰波精通（Mlxhtz），每层抵消1层打出时的减费效果
-        var lampProficiency = Owner.Creature.GetPowerAmount<Mlxhtz>();
-        if (lampProficiency > 0)
+        var mlxhtzStacks = Owner.Creature.GetPowerAmount<Mlxhtz>();
+        if (mlxhtzStacks > 0)
         {
-            actualCost = Math.Max(0, actualCost - lampProficiency);
+            actualCost = Math.Max(0, actualCost - mlxhtzStacks);
         }
 
         return actualCost;
@@ -169,7 +169,7 @@ public class Mlcs06() : ModCardTemplate(energyCost, type, rarity, targetType, sh
         await CreatureCmd.TriggerAnim(Owner.Creature, "hurt", Owner.Character.CastAnimDelay);
 
         // 回合结束时施加5层"回合结束减盾"（mlyq）
-        await PowerCmd.Apply<Mlyq>(choiceContext, Owner.Creature, 5, Owner.Creature, this);
+        await PowerCmd.Apply<Mlyq>(choiceContext, Owner.Creature, CurseIncrease, Owner.Creature, this);
 
         // 检查回合结束减盾层数是否大于7
         var currentMlyq = Owner.Creature.GetPowerAmount<Mlyq>();

@@ -127,15 +127,15 @@ public class Mlcs07 : ModCardTemplate
     /// </summary>
     private int GetActualManaReduce()
     {
-        int baseReduce = BaseManaReduce;
+        int actualReduce = BaseManaReduce;
         int mlxhtzAmount = Owner.Creature.GetPowerAmount<Mlxhtz>();
         
         if (mlxhtzAmount > 0)
         {
-            baseReduce = Math.Max(0, baseReduce - mlxhtzAmount);
+            actualReduce = Math.Max(0, actualReduce - mlxhtzAmount);
         }
         
-        return baseReduce;
+        return actualReduce;
     }
 
     /// <summary>
@@ -151,8 +151,7 @@ public class Mlcs07 : ModCardTemplate
                 return false;
             
             int mlmlCount = Owner.Creature.GetPowerAmount<Mlml>();
-            int actualReduce = GetActualManaReduce();
-            return mlmlCount >= actualReduce;
+            return mlmlCount >= GetActualManaReduce();
         }
     }
 
@@ -218,9 +217,7 @@ public class Mlcs07 : ModCardTemplate
         
         // Holding Mlrhj skips only Frail, Weak and the damage. The curse counter and the junk card
         // still happen.
-        bool hasRelic = HasMlrhjRelic();
-        
-        if (!hasRelic)
+        if (!HasMlrhjRelic())
         {
             await PowerCmd.Apply<FrailPower>(
                 choiceContext,

@@ -122,15 +122,15 @@ public class Mlcs08 : ModCardTemplate
     /// </summary>
     private int GetRequiredMana()
     {
-        int baseRequired = RequiredMana;
+        int actualRequired = RequiredMana;
         int mlxhtzAmount = Owner.Creature.GetPowerAmount<Mlxhtz>();
         
         if (mlxhtzAmount > 0)
         {
-            baseRequired = Math.Max(0, baseRequired - mlxhtzAmount);
+            actualRequired = Math.Max(0, actualRequired - mlxhtzAmount);
         }
         
-        return baseRequired;
+        return actualRequired;
     }
 
     /// <summary>
@@ -144,8 +144,7 @@ public class Mlcs08 : ModCardTemplate
                 return false;
             
             int mlmlCount = Owner.Creature.GetPowerAmount<Mlml>();
-            int requiredMana = GetRequiredMana();
-            return mlmlCount >= requiredMana;
+            return mlmlCount >= GetRequiredMana();
         }
     }
 
@@ -242,9 +241,7 @@ public class Mlcs08 : ModCardTemplate
         
         // The relic prevents only the three debuffs and the damage. The Mlyq increase and the
         // three Mljy cards always follow.
-        bool hasRelic = HasMlrhjRelic();
-        
-        if (!hasRelic)
+        if (!HasMlrhjRelic())
         {
             await PowerCmd.Apply<WeakPower>(
                 choiceContext,

@@ -150,19 +150,16 @@ public class Mlcsyq1(
         int mlyqAmount = Owner.Creature.GetPowerAmount<Mlyq>();
         int mlmlAmount = Owner.Creature.GetPowerAmount<Mlml>();
 
-        // 步骤1：猫猫诅咒
-        int maxCurseCost = 10;
+        // 猫猫诅咒
         // Capped at 10, so with 14 Mlyq stacks the card spends 10 and leaves 4.
-        int cursePaidAmount = Math.Min(mlyqAmount, maxCurseCost);
-        int hitsPerMlnlStack = 0;
+        int cursePaidAmount = Math.Min(mlyqAmount, MaxCurseCost);
         int mlmlPaidAmount = 0;
 
         if (cursePaidAmount > 0)
         {
             // Only shows the paid hit count on the card text; the loop below reads cursePaidAmount
             // itself.
-            hitsPerMlnlStack = cursePaidAmount;
-            DynamicVars["HitCount"].BaseValue = hitsPerMlnlStack;
+            DynamicVars["HitCount"].BaseValue = cursePaidAmount;
             await PowerCmd.Apply<Mlyq>(
                 choiceContext,
                 Owner.Creature,
@@ -171,7 +168,7 @@ public class Mlcsyq1(
                 this
             );
 
-            // 步骤2：猫猫虹化
+            // 猫猫虹化
             int maxMlmlCost = (cursePaidAmount * 2);
             // Spends up to two Mlml per hit, e.g. 3 hits with 5 Mlml spends 5.
             mlmlPaidAmount = Math.Min(maxMlmlCost, mlmlAmount);
@@ -226,7 +223,7 @@ public class Mlcsyq1(
             // and 2 deal 3 and hit 3 deals 1.
             bool isHighCost = (mlmlPaidAmount >= ((i + 1) * 2));
 
-            int singleHitDamage = isHighCost ? 3 : 1;
+            int singleHitDamage = isHighCost ? FixedDamage : LowDamage;
 
             // 获取攻击目标的视觉节点
             var creatureNode = NCombatRoom.Instance?.GetCreatureNode(targetEnemy);

@@ -65,15 +65,15 @@ public class Mlczhl : ModCardTemplate
             // A null card only happens when the variable is evaluated with no card instance, so
             // the unreduced base cost is shown.
             if (card == null) return BaseManaCost;
-            int actualCost = BaseManaCost;
+            int baseCost = BaseManaCost;
             var owner = card.Owner?.Creature;
             // Without an owner creature there is no Mlxhtz to read, so the text falls back to the
             // base cost of 6.
-            if (owner == null) return actualCost;
-            int powerAmount = owner.GetPowerAmount<Mlxhtz>();
+            if (owner == null) return baseCost;
+            int mlxhtzAmount = owner.GetPowerAmount<Mlxhtz>();
             // Each stack of Mlxhtz lowers the soul cost by one, floored at zero. With 6 base and 2
             // stacks the cost is 4, and with 9 stacks it is 0.
-            return powerAmount > 0 ? Math.Max(0, actualCost - powerAmount) : actualCost;
+            return mlxhtzAmount > 0 ? Math.Max(0, baseCost - mlxhtzAmount) : baseCost;
         }),
         new EnergyVar(_energyGain),
         new CardsVar(_drawCount)
@@ -92,10 +92,10 @@ public class Mlczhl : ModCardTemplate
     {
         // This must stay in step with the ManaCost lambda above, or the number shown on the card
         // will differ from what is actually charged.
-        int actualCost = BaseManaCost;
+        int baseCost = BaseManaCost;
         var owner = Owner.Creature;
-        int powerAmount = owner.GetPowerAmount<Mlxhtz>();
-        return powerAmount > 0 ? Math.Max(0, actualCost - powerAmount) : actualCost;
+        int mlxhtzAmount = owner.GetPowerAmount<Mlxhtz>();
+        return mlxhtzAmount > 0 ? Math.Max(0, baseCost - mlxhtzAmount) : baseCost;
     }
 
     // 是否可打出：实际灵魂足够时可用
