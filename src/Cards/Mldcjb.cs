@@ -73,11 +73,11 @@ public class Mldcjb : ModCardTemplate
             // This duplicates GetActualManaCost with null guards. With 4 base and 1 Mlxhtz stack
             // the cost shown is 3.
             if (card == null) return BaseManaCost;
-            int actualCost = BaseManaCost;
+            int baseCost = BaseManaCost;
             var owner = card.Owner?.Creature;
-            if (owner == null) return actualCost;
-            int powerAmount = owner.GetPowerAmount<Mlxhtz>();
-            return powerAmount > 0 ? Math.Max(0, actualCost - powerAmount) : actualCost;
+            if (owner == null) return baseCost;
+            int mlxhtzAmount = owner.GetPowerAmount<Mlxhtz>();
+            return mlxhtzAmount > 0 ? Math.Max(0, baseCost - mlxhtzAmount) : baseCost;
         }),
         
         new BsjsVar(BaseStunThreshold)
@@ -95,12 +95,12 @@ public class Mldcjb : ModCardTemplate
     /// </summary>
     private int GetActualManaCost()
     {
-        int actualCost = BaseManaCost;
+        int baseCost = BaseManaCost;
         var owner = Owner.Creature;
-        int powerAmount = owner.GetPowerAmount<Mlxhtz>();
+        int mlxhtzAmount = owner.GetPowerAmount<Mlxhtz>();
         // The cost is reduced by the Mlxhtz stacks and never goes below zero. With 4 base and 5
         // stacks the cost is 0.
-        return powerAmount > 0 ? Math.Max(0, actualCost - powerAmount) : actualCost;
+        return mlxhtzAmount > 0 ? Math.Max(0, baseCost - mlxhtzAmount) : baseCost;
     }
     // 获取当前卡牌的核心数值（从 BaseValue 读取）
     private int GetActualDamage()
@@ -244,8 +244,8 @@ public class Mldcjb : ModCardTemplate
         var vfx = NHorizontalLinesVfx.Create(colour, 1.2);
         NCombatRoom.Instance?.CombatVfxContainer.AddChildSafely(vfx);
         SfxCmd.Play("event:/sfx/characters/ironclad/ironclad_whirlwind");
-        var vfx2 = NSmokyVignetteVfx.Create(colour, colour);
-        NRun.Instance?.GlobalUi.AddChildSafely(vfx2);
+        var vignetteVfx = NSmokyVignetteVfx.Create(colour, colour);
+        NRun.Instance?.GlobalUi.AddChildSafely(vignetteVfx);
 
         var stunThreshold = GetStunThreshold();
         // With no combat state, soul has already been spent and the animation has played, but no
@@ -277,8 +277,8 @@ public class Mldcjb : ModCardTemplate
 
                 // The stun decision uses health after the hit. With 100 max HP, 60 current HP, 15
                 // damage and a 0.5 threshold, the ratio becomes 0.45, so the enemy is stunned.
-                var currentHpPercent = (decimal)enemy.CurrentHp / maxHp;
-                var shouldStun = currentHpPercent < stunThreshold;
+                var currentHpRatio = enemy.CurrentHp / maxHp;
+                var shouldStun = currentHpRatio < stunThreshold;
 
                 if (shouldStun)
                 {

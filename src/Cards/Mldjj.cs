@@ -59,8 +59,7 @@ public class Mldjj() : ModCardTemplate(
                 {
                     // Clamped at zero so the cost never goes negative: with base 2 and 3 Mlxhtz
                     // stacks the cost is 0, not -1.
-                    int reducedCost = Math.Max(0, BaseManaCost - mlxhtzStacks);
-                    return reducedCost;
+                    return Math.Max(0, BaseManaCost - mlxhtzStacks);
                 }
                 
                 return BaseManaCost;

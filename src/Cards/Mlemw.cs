@@ -96,15 +96,15 @@ namespace EVREVEL.Scripts.Cards
             // the current amount triples the total, for example 4 stacks plus 8 gives 12.
             if (manaDepletion > 0)
             {
-                var magicDmg = manaDepletion * 2;
-                var cn1 = NCombatRoom.Instance?.GetCreatureNode(cardPlay.Target);
-                if (cn1 != null)
+                var depletionToAdd = manaDepletion * 2;
+                var creatureNode = NCombatRoom.Instance?.GetCreatureNode(cardPlay.Target);
+                if (creatureNode != null)
                 {
-                    var impactVfx1 = NGaseousImpactVfx.Create(cn1.VfxSpawnPosition, new Color("ff69b4"));
-                    NCombatRoom.Instance?.CombatVfxContainer.AddChildSafely(impactVfx1);
+                    var impactVfx = NGaseousImpactVfx.Create(creatureNode.VfxSpawnPosition, new Color("ff69b4"));
+                    NCombatRoom.Instance?.CombatVfxContainer.AddChildSafely(impactVfx);
                 }
                 // 再施加当前层数两倍的魔能枯竭
-                await PowerCmd.Apply<Mlmd>(choiceContext, cardPlay.Target, magicDmg, Owner.Creature, this);
+                await PowerCmd.Apply<Mlmd>(choiceContext, cardPlay.Target, depletionToAdd, Owner.Creature, this);
             }
             
             // 魔能枯竭眩晕特化效果：施放方如果有魔能模拟，则造成眩晕

@@ -50,8 +50,8 @@ public class Mlfm : ModCardTemplate
             
             // Each stack of Mlxhtz lowers the mana cost by one, clamped at zero; with base 2, one
             // stack gives 1 and three stacks give 0.
-            int mlxhAmount = owner.GetPowerAmount<Mlxhtz>();
-            return mlxhAmount > 0 ? Math.Max(0, baseCost - mlxhAmount) : baseCost;
+            int mlxhtzAmount = owner.GetPowerAmount<Mlxhtz>();
+            return mlxhtzAmount > 0 ? Math.Max(0, baseCost - mlxhtzAmount) : baseCost;
         }
     )
     ];
@@ -62,8 +62,8 @@ public class Mlfm : ModCardTemplate
     {
         // Same rule as the ManaCost resolver, so the shown cost and the cost paid agree; a change
         // to one must be made in both.
-        int mlxhAmount = Owner.Creature.GetPowerAmount<Mlxhtz>();
-        return mlxhAmount > 0 ? Math.Max(0, BaseManaCost - mlxhAmount) : BaseManaCost;
+        int mlxhtzAmount = Owner.Creature.GetPowerAmount<Mlxhtz>();
+        return mlxhtzAmount > 0 ? Math.Max(0, BaseManaCost - mlxhtzAmount) : BaseManaCost;
     }
     
     protected override bool IsPlayable
@@ -85,8 +85,7 @@ public class Mlfm : ModCardTemplate
             // Playable only when the Mlml amount covers the reduced cost; with 2 Mlml and one
             // Mlxhtz stack the cost is 1, so it can be played.
             int playerMlml = Owner.Creature.GetPowerAmount<Mlml>();
-            int actualManaCost = GetActualManaCost();
-            return playerMlml >= actualManaCost;
+            return playerMlml >= GetActualManaCost();
         }
     }
     
@@ -162,8 +161,7 @@ public class Mlfm : ModCardTemplate
         // animation and sound.
         if (Owner.PlayerCombatState == null) return;
         
-        var allCards = Owner.PlayerCombatState.AllCards;
-        var slashCards = allCards
+        var mlflCards = Owner.PlayerCombatState.AllCards
             .Where(card => card != this && 
                           card.CanonicalKeywords != null && 
                           card.CanonicalKeywords.Contains(MyKeywords.Mlfl))
@@ -173,13 +171,13 @@ public class Mlfm : ModCardTemplate
         // would be truncated by the int cast.
         int increaseAmount = (int)(DynamicVars.Damage.BaseValue);
         
-        foreach (var card in slashCards)
+        foreach (var card in mlflCards)
         {
             if (card.DynamicVars.TryGetValue("Damage", out var damageVar))
             {
                 // The change goes to BaseValue, so it stays on each Mlfl card rather than being a
                 // one-turn bonus; Mlfl cards without a Damage var are skipped.
-                damageVar.BaseValue += (decimal)increaseAmount;
+                damageVar.BaseValue += increaseAmount;
             }
         }
     }

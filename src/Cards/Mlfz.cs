@@ -128,15 +128,15 @@ public class Mlfz : ModCardTemplate
     /// </summary>
     public override async Task OnEnqueuePlayVfx(Creature? target)
     {
-        var targetCreature = Owner.Creature;
-        if (targetCreature == null) return;
-        var vfx = NFireBurningVfx.Create(targetCreature, 1f, false);
+        var ownerCreature = Owner.Creature;
+        if (ownerCreature == null) return;
+        var vfx = NFireBurningVfx.Create(ownerCreature, 1f, false);
         if (vfx != null)
         {
             // Outside a combat room the effect is created but never shown.
             NCombatRoom.Instance?.CombatVfxContainer.AddChildSafely(vfx);
         }
-        await CreatureCmd.TriggerAnim(targetCreature, "Cast", Owner.Character.CastAnimDelay);
+        await CreatureCmd.TriggerAnim(ownerCreature, "Cast", Owner.Character.CastAnimDelay);
         
         PlayCastSound();
     }

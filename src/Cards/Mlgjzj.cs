@@ -93,9 +93,9 @@ public class Mlgjzj : ModCardTemplate
 
         // Capped by how many tagged cards exist, so with 1 match and a cap of 2 only 1 is
         // exhausted, and mana and new cards scale from this count, not from the cap.
-        var exhaustLimit = Math.Min(_maxExhaustCount, keywordCards.Count);
+        var exhaustCount = Math.Min(_maxExhaustCount, keywordCards.Count);
         // Takes the first matches in draw-pile order, with no choice offered to the player.
-        var selectedCards = keywordCards.Take(exhaustLimit).ToList();
+        var selectedCards = keywordCards.Take(exhaustCount).ToList();
 
         foreach (var card in selectedCards)
         {
@@ -104,19 +104,19 @@ public class Mlgjzj : ModCardTemplate
 
 
         // Two mana per exhausted card, so exhausting 3 when upgraded gives 6.
-        int totalMana = exhaustLimit * ManaPerCard;
+        int totalMana = exhaustCount * ManaPerCard;
         if (totalMana > 0)
         {
             await PowerCmd.Apply<Mlml>(choiceContext, Owner.Creature, totalMana, Owner.Creature, this);
         }
 
 
-        if (exhaustLimit > 0)
+        if (exhaustCount > 0)
         {
             await CardPileCmd.AddToCombatAndPreview<Mljy>(new[]
             {
                 Owner.Creature
-            }, PileType.Hand, exhaustLimit, Owner, CardPilePosition.Top);
+            }, PileType.Hand, exhaustCount, Owner, CardPilePosition.Top);
         }
     }
 

@@ -56,8 +56,8 @@ public class Mlhb : ModCardTemplate
                 var hpRatio = (decimal)target.CurrentHp / target.MaxHp;
                 var discount = 1 - hpRatio;
                 // The discount is truncated toward zero, so the rounding favors a higher cost.
-                var discountedGold = (int)(baseGold * discount);
-                var finalGold = Math.Max(0, baseGold - discountedGold);
+                var goldDiscount = (int)(baseGold * discount);
+                var finalGold = Math.Max(0, baseGold - goldDiscount);
                 var player = card.Owner?.Creature;
 
                 if (player != null && player.HasPower<Mlmllbnl>())
@@ -126,14 +126,11 @@ public class Mlhb : ModCardTemplate
         // price will differ from what is charged.
         var hpRatio = (decimal)targetEnemy.CurrentHp / targetEnemy.MaxHp;
         var discount = 1 - hpRatio;
-        var discountedGold = (int)(baseGold * discount);
-        var finalGold = Math.Max(0, baseGold - discountedGold);
+        var goldDiscount = (int)(baseGold * discount);
+        var finalGold = Math.Max(0, baseGold - goldDiscount);
 
 
-        var player = Owner.Creature;
-        var hasMlmllbnl = player.HasPower<Mlmllbnl>();
-
-        if (hasMlmllbnl)
+        if (Owner.Creature.HasPower<Mlmllbnl>())
         {
             finalGold = (int)Math.Ceiling(finalGold / 2m);
         }

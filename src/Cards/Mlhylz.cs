@@ -95,8 +95,7 @@ public class Mlhylz : ModCardTemplate
             if (!base.IsPlayable) return false;
 
             var currentMana = Owner.Creature.GetPowerAmount<Mlml>();
-            var actualCost = GetActualManaCost();
-            return currentMana >= actualCost;
+            return currentMana >= GetActualManaCost();
         }
     }
 

@@ -49,7 +49,7 @@ public class Mljdnz : ModCardTemplate
     private const decimal UpgradedDamagePercent = 0.35m;
 
     // 动态保存当前伤害百分比(非静态，便于升级时修改)
-    private decimal _currentDamagePercent = 0.25m;
+    private decimal _currentDamagePercent = BaseDamagePercent;
 
     protected override IEnumerable<DynamicVar> CanonicalVars =>
     [
@@ -63,10 +63,10 @@ public class Mljdnz : ModCardTemplate
                 return 0;
             
             // 默认使用基础百分比
-            var damagePercent = 0.25m; // 0.25m
+            var damagePercent = BaseDamagePercent; // 0.25m
             
             // 如果卡牌是Mljdnz类型，使用动态百分比
-            if (card is Mljdnz mljdnzCard && mljdnzCard._currentDamagePercent != 0.25m)
+            if (card is Mljdnz mljdnzCard && mljdnzCard._currentDamagePercent != BaseDamagePercent)
             {
                 // Only a changed (upgraded) percent replaces the 0.25 default. An unupgraded card
                 // keeps 25%.
@@ -74,17 +74,17 @@ public class Mljdnz : ModCardTemplate
             }
             
             // 计算目标当前剩余HP
-            var targetCurrentMaxHp = (decimal)target.CurrentHp;
+            var targetCurrentHp = (decimal)target.CurrentHp;
             // 计算玩家实际命中伤害
-            var targetDamage = (int)Math.Ceiling(targetCurrentMaxHp * damagePercent);
+            var targetDamage = (int)Math.Ceiling(targetCurrentHp * damagePercent);
             // 计算目标血残余HP
-            var remainingHp = targetCurrentMaxHp - targetDamage;
+            var remainingHp = targetCurrentHp - targetDamage;
             // 计算需要的流血数量（刚好在下一次命中致死）
             var requiredBleedAmount = GetBleedAmountForDamage((int)Math.Ceiling(remainingHp));
             // 获取目标已有流血数量
-            var targetExistingStrength = target.GetPowerAmount<EVREVEL.Scripts.Powers.Mllxnl>();
+            var targetExistingBleed = target.GetPowerAmount<EVREVEL.Scripts.Powers.Mllxnl>();
             // 施加层数=需要的数量减去目标已有的数量
-            var actualBleedAmount = Math.Max(0, requiredBleedAmount - targetExistingStrength);
+            var actualBleedAmount = Math.Max(0, requiredBleedAmount - targetExistingBleed);
             
             // Example at 25% against 100 HP with no bleed: damage ceil(25) is 25, leaving 75 HP.
             // The smallest n with n(n+1)/2 ≥ 75 is 12, so 12 bleed is applied.
@@ -128,13 +128,13 @@ public class Mljdnz : ModCardTemplate
     }
 
     // 复用流血力量数量计算（保持一致性）
-    private static int GetBleedAmountForDamage(int targetDamage)
+    private static int GetBleedAmountForDamage(int remainingHp)
     {
         // Zero or negative remaining HP needs no bleed.
-        if (targetDamage <= 0) return 0;
-        // This gives the smallest n whose triangular sum 1+2+…+n reaches targetDamage. For
+        if (remainingHp <= 0) return 0;
+        // This gives the smallest n whose triangular sum 1+2+…+n reaches remainingHp. For
         // example, 10 gives 4, because 4·5/2 = 10.
-        return (int)Math.Ceiling((Math.Sqrt(1 + 8 * targetDamage) - 1) / 2);
+        return (int)Math.Ceiling((Math.Sqrt(1 + 8 * remainingHp) - 1) / 2);
     }
 
     // 获取当前实际伤害百分比(支持升级后的修改版本)
@@ -149,20 +149,20 @@ public class Mljdnz : ModCardTemplate
         ArgumentNullException.ThrowIfNull(cardPlay.Target);
         // The damage is a share of current HP, not maximum HP, rounded up. For example, 35% of 21
         // is 7.35, which becomes 8.
-        var targetCurrentMaxHp = (decimal)cardPlay.Target.CurrentHp;
+        var targetCurrentHp = (decimal)cardPlay.Target.CurrentHp;
         // The amounts are computed before the hit, from the HP before damage, so bleed is sized to
         // what the target will have left.
         var damagePercent = GetCurrentDamagePercent();
-        var targetDamage = (int)Math.Ceiling(targetCurrentMaxHp * damagePercent);
+        var targetDamage = (int)Math.Ceiling(targetCurrentHp * damagePercent);
 
         // 计算目标血残余HP（当前残余血量）
-        var remainingHp = targetCurrentMaxHp - targetDamage;
+        var remainingHp = targetCurrentHp - targetDamage;
         // 计算需要的流血数量（刚好在下一次命中致死）
         var requiredBleedAmount = GetBleedAmountForDamage((int)Math.Ceiling(remainingHp));
         // 获取目标已有流血数量
-        var targetExistingStrength = cardPlay.Target.GetPowerAmount<EVREVEL.Scripts.Powers.Mllxnl>();
+        var targetExistingBleed = cardPlay.Target.GetPowerAmount<EVREVEL.Scripts.Powers.Mllxnl>();
         // 施加层数=需要的数量减去目标已有的数量
-        var actualBleedAmount = Math.Max(0, requiredBleedAmount - targetExistingStrength);
+        var actualBleedAmount = Math.Max(0, requiredBleedAmount - targetExistingBleed);
 
         // 演出：苦无 VFX + 屏幕暗角效果
         var hitVfx = NShivThrowVfx.Create(
@@ -176,8 +176,7 @@ public class Mljdnz : ModCardTemplate
             hitVfx.Scale = new Vector2(3f, 3f);
         }
         
-        var combatRoom = NCombatRoom.Instance;
-        combatRoom?.CombatVfxContainer.AddChildSafely(hitVfx); // 要放进容器才能播放
+        NCombatRoom.Instance?.CombatVfxContainer.AddChildSafely(hitVfx); // 要放进容器才能播放
 
         var blurVfx = NSmokyVignetteVfx.Create(new Color("#ff4444"), new Color("#ff4444"));
         if (blurVfx != null)

@@ -78,7 +78,7 @@ public class Mljk : ModCardTemplate
     {
         // Applies a fixed 4 curse. The CurseGain variable shown on the card must be kept equal to
         // this value.
-        await PowerCmd.Apply<Mlyq>(choiceContext, Owner.Creature, 4m, Owner.Creature, this);
+        await PowerCmd.Apply<Mlyq>(choiceContext, Owner.Creature, CurseGain, Owner.Creature, this);
 
         // 获取手牌和抽牌堆中的卡牌
         var handCards = PileType.Hand.GetPile(Owner).Cards;

@@ -90,14 +90,14 @@ namespace EVREVEL.Scripts.Cards
             int energy = ResolveEnergyXValue();
             if (energy > 0)
             {
-                Color color0 = new("FF8C00");
-                double num = SaveManager.Instance.PrefsSave.FastMode == FastModeType.Fast ? 0.2 : 0.3;
+                Color color = new("FF8C00");
+                double secondsPerEnergy = SaveManager.Instance.PrefsSave.FastMode == FastModeType.Fast ? 0.2 : 0.3;
                 // The effect duration grows with energy but caps at 8. For example, energy 3 in
                 // normal mode gives 0.8 + 3 × 0.3 = 1.7, and energy 10 in fast mode gives 0.8 + 8
                 // × 0.2 = 2.4.
-                NCombatRoom.Instance?.CombatVfxContainer.AddChildSafely(NHorizontalLinesVfx.Create(color0, 0.8 + Mathf.Min(8, energy) * num));
+                NCombatRoom.Instance?.CombatVfxContainer.AddChildSafely(NHorizontalLinesVfx.Create(color, 0.8 + Mathf.Min(8, energy) * secondsPerEnergy));
                 SfxCmd.Play("event:/sfx/characters/ironclad/ironclad_whirlwind");
-                NRun.Instance?.GlobalUi.AddChildSafely(NSmokyVignetteVfx.Create(color0, color0));
+                NRun.Instance?.GlobalUi.AddChildSafely(NSmokyVignetteVfx.Create(color, color));
                 await CreatureCmd.TriggerAnim(Owner.Creature, "Cast", Owner.Character.CastAnimDelay);
 
                 int damage = GetActualDamage();
@@ -112,7 +112,7 @@ namespace EVREVEL.Scripts.Cards
                             .WithHitFx("vfx/vfx_giant_horizontal_slash").Execute(choiceContext);
                     
                     // 1. 计算要消耗的牌数 = 能量 × 2
-                    int mlnl1AmountToGive = energy * Mlnl1ReducePerMlcs07;
+                    int maxCardsToExhaust = energy * Mlnl1ReducePerMlcs07;
                     
                     // 2. 数匹配到的手牌和抽牌堆牌
                     List<CardModel> handCards = Owner.GetPile(PileType.Hand).Cards.ToList();
@@ -127,7 +127,7 @@ namespace EVREVEL.Scripts.Cards
                     matchedCards.AddRange(handCards.Where(card => card != this && card.CanonicalKeywords != null && card.CanonicalKeywords.Contains(MyKeywords.Mlcf)));
                     matchedCards.AddRange(drawCards.Where(card => card.CanonicalKeywords != null && card.CanonicalKeywords.Contains(MyKeywords.Mlcf)));
                     
-                    // 3. 逐个消耗牌（按匹配顺序），直到消耗完mlnl1AmountToGive数量的牌
+                    // 3. 逐个消耗牌（按匹配顺序），直到消耗完maxCardsToExhaust数量的牌
                     int mlcs07Consumed = 0;    // Mlcs07类型消耗数量
                     int mlcs08Consumed = 0;    // Mlcs08类型消耗数量
                     int totalConsumed = 0;     // 总消耗数量
@@ -138,7 +138,7 @@ namespace EVREVEL.Scripts.Cards
                     {
                         // The check runs before each exhaust, so the count never goes past the
                         // limit.
-                        if (totalConsumed >= mlnl1AmountToGive)
+                        if (totalConsumed >= maxCardsToExhaust)
                             break;
                         
                         // 统计类型消耗数量
