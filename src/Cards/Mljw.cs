@@ -50,8 +50,8 @@ namespace EVREVEL.Scripts.Cards
         
         protected override IEnumerable<DynamicVar> CanonicalVars =>
         [
-            new BsjsVar((decimal)_gainAmount), // 苦心孤诣计数变量（3/5，随升级变化）
-            new MlxhVar((decimal)_baseManaCost) // 魂力消耗变量（3/2，随升级变化）
+            new BsjsVar(_gainAmount), // 苦心孤诣计数变量（3/5，随升级变化）
+            new MlxhVar(_baseManaCost) // 魂力消耗变量（3/2，随升级变化）
         ];
 
         // 关键词和悬停提示
@@ -190,11 +190,11 @@ namespace EVREVEL.Scripts.Cards
             _gainAmount = 5;
             // Upgraded values are written straight into the dynamic vars, so the displayed text
             // follows the fields.
-            base.DynamicVars["EVREVEL-Bsjs"].BaseValue = (decimal)_gainAmount;
+            base.DynamicVars["EVREVEL-Bsjs"].BaseValue = _gainAmount;
 
             // 升级后：灵量厚积魂力消耗变量同步减少 1
             _baseManaCost = 2;
-            base.DynamicVars["EVREVEL-Mlxh"].BaseValue = (decimal)_baseManaCost;
+            base.DynamicVars["EVREVEL-Mlxh"].BaseValue = _baseManaCost;
         }
     }
 }

@@ -78,8 +78,7 @@ public class Mlkjck : ModCardTemplate
     {
         get
         {
-            var baseCheck = base.IsPlayable;
-            if (!baseCheck) return false;
+            if (!base.IsPlayable) return false;
             // 金币不足时不可使用
             return Owner.Gold >= _goldCost;
         }
@@ -159,7 +158,7 @@ public class Mlkjck : ModCardTemplate
             NCombatRoom.Instance?.CombatVfxContainer.AddChildSafely(vfx);
         }
         // 失去金币
-        await PlayerCmd.LoseGold((decimal)_goldCost, Owner, GoldLossType.Spent);
+        await PlayerCmd.LoseGold(_goldCost, Owner, GoldLossType.Spent);
         SfxCmd.Play("event:/sfx/ui/gold_gain");
 
         // 获得3费

@@ -40,8 +40,8 @@ public class Mllcgy : ModCardTemplate
     protected override IEnumerable<DynamicVar> CanonicalVars =>
     [
         new DynamicVar("EVREVEL-MLQZZQ-MANA-REWARD", decimal.Zero).WithSharedTooltip("EVREVEL-MLQZZQ-EXTRA", "static_hover_tips"),
-        new IntVar("BleedCount", (decimal)BaseAmount),
-        new YqxhVar(1m)
+        new IntVar("BleedCount", BaseAmount),
+        new YqxhVar(CurseGain)
     ];
 
     public override IEnumerable<CardKeyword> CanonicalKeywords =>
@@ -142,7 +142,7 @@ public class Mllcgy : ModCardTemplate
             await PowerCmd.Apply<Mlyq>(
                 choiceContext,
                 Owner.Creature,
-                1,
+                CurseGain,
                 Owner.Creature,
                 this
                 );

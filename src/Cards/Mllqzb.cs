@@ -196,6 +196,6 @@ public class Mllqzb : ModCardTemplate
         // keeping the text var in sync.
         EnergyCost.UpgradeBy(-1);
         _maxSelectCount = UpgradedMaxSelectCount;
-        DynamicVars["MaxSelect"].BaseValue = (decimal)_maxSelectCount;
+        DynamicVars["MaxSelect"].BaseValue = _maxSelectCount;
     }
 }

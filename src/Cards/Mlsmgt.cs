@@ -39,7 +39,7 @@ public class Mlsmgt : ModCardTemplate
         new DynamicVar("EVREVEL-MLSMGT-MANA-REWARD", 0m).WithSharedTooltip("EVREVEL-MLSMGT-EXTRA", "static_hover_tips"),
 
         // 核心机制动态变量：存储单个10%的魔力值（可升级）
-        new MlxhVar(1m),
+        new MlxhVar(BaseManaPerTenPercent),
 
         // 实时计算当前可获得的总魔力
         ModCardVars.Computed(
@@ -60,7 +60,7 @@ public class Mlsmgt : ModCardTemplate
                 var lostPercentCount = lostPercent / 10;
                 // This must match OnPlay's formula or the preview will disagree with the actual
                 // gain.
-                return (int)lostPercentCount * manaPer10;
+                return lostPercentCount * manaPer10;
             })
     };
 
@@ -148,7 +148,7 @@ public class Mlsmgt : ModCardTemplate
     protected override void OnUpgrade()
     {
         // 升级机制
-        DynamicVars["EVREVEL-Mlxh"].BaseValue = 2;
+        DynamicVars["EVREVEL-Mlxh"].BaseValue = UpgradedManaPerTenPercent;
     }
 
 
