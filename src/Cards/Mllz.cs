@@ -47,10 +47,10 @@ public class Mllz : ModCardTemplate
                 var creature = card.Owner?.Creature;
                 if (creature == null)
                     return BaseManaCost;
-                var power = creature.GetPowerAmount<Mlxhtz>();
+                var reduction = creature.GetPowerAmount<Mlxhtz>();
                 // Each point of Mlxhtz lowers the cost by one, floored at 0. For example, 1 point
                 // gives 3 - 1 = 2.
-                return power > 0 ? Math.Max(0, BaseManaCost - power) : BaseManaCost;
+                return reduction > 0 ? Math.Max(0, BaseManaCost - reduction) : BaseManaCost;
             }),
 
         new IntVar("MaxHitCount", 5),
@@ -66,14 +66,14 @@ public class Mllz : ModCardTemplate
                 if (player == null)
                     return 1;
                 int maxHits = card.IsUpgraded ? UpgradedMaxExtraHits : BaseMaxExtraHits;
-                int stardust = player.Creature.GetPowerAmount<Mlml>();
-                int manaPower = player.Creature.GetPowerAmount<Mlxhtz>();
-                int manaCostThreshold = manaPower > 0 ? Math.Max(0, BaseManaCost - manaPower) : BaseManaCost;
+                int mana = player.Creature.GetPowerAmount<Mlml>();
+                int reduction = player.Creature.GetPowerAmount<Mlxhtz>();
+                int manaCostThreshold = reduction > 0 ? Math.Max(0, BaseManaCost - reduction) : BaseManaCost;
                 // With too little Mlml for even the first payment, the preview falls back to a
                 // single hit.
-                if (stardust < manaCostThreshold) 
+                if (mana < manaCostThreshold) 
                     return 1;
-                int remaining = stardust - manaCostThreshold;
+                int remaining = mana - manaCostThreshold;
                 int extraHits = 0;
                 // Each extra hit needs another full cost from what is left, capped at maxHits.
                 // When the cost is 0 the condition always holds, so the loop runs to the cap.
@@ -111,8 +111,8 @@ public class Mllz : ModCardTemplate
     }
     private int GetActualManaCost()
     {
-        int power = Owner.Creature.GetPowerAmount<Mlxhtz>();
-        return power > 0 ? Math.Max(0, BaseManaCost - power) : BaseManaCost;
+        int reduction = Owner.Creature.GetPowerAmount<Mlxhtz>();
+        return reduction > 0 ? Math.Max(0, BaseManaCost - reduction) : BaseManaCost;
     }
 
     protected override bool IsPlayable
@@ -123,8 +123,8 @@ public class Mllz : ModCardTemplate
             // reduced, cost.
             if (!base.IsPlayable) 
                 return false;
-            int stardust = Owner.Creature.GetPowerAmount<Mlml>();
-            return stardust >= GetActualManaCost();
+            int mana = Owner.Creature.GetPowerAmount<Mlml>();
+            return mana >= GetActualManaCost();
         }
     }
 
@@ -135,29 +135,29 @@ public class Mllz : ModCardTemplate
     /// </summary>
     protected override async Task OnPlay(PlayerChoiceContext choiceContext, CardPlay cardPlay)
     {
-        int currentStardust = Owner.Creature.GetPowerAmount<Mlml>();
-        int manaCol = GetActualManaCost();
-        if (currentStardust < manaCol) return;
+        int currentMana = Owner.Creature.GetPowerAmount<Mlml>();
+        int manaCost = GetActualManaCost();
+        if (currentMana < manaCost) return;
 
-        await PowerCmd.Apply<Mlml>(choiceContext, Owner.Creature, -manaCol, Owner.Creature, this);
+        await PowerCmd.Apply<Mlml>(choiceContext, Owner.Creature, -manaCost, Owner.Creature, this);
 
         int maxHits = IsUpgraded ? UpgradedMaxExtraHits : BaseMaxExtraHits;
-        int remaining = currentStardust - manaCol;
+        int remaining = currentMana - manaCost;
         int extraHits = 0;
-        int stardustCost = 0;
+        int extraManaCost = 0;
 
         // Must stay identical to the HitCount loop so the shown count matches the hits dealt. With
         // 10 Mlml at cost 3, the loop runs after the first 3 is paid, leaving 7: it takes 2 extra
         // hits (cost 6) for 3 hits total, and 1 is left over.
-        while (remaining >= manaCol && extraHits < maxHits)
+        while (remaining >= manaCost && extraHits < maxHits)
         {
             extraHits++;
-            stardustCost += manaCol;
-            remaining -= manaCol;
+            extraManaCost += manaCost;
+            remaining -= manaCost;
         }
-        if (stardustCost > 0)
+        if (extraManaCost > 0)
         {
-            await PowerCmd.Apply<Mlml>(choiceContext, Owner.Creature, -stardustCost, Owner.Creature, this);
+            await PowerCmd.Apply<Mlml>(choiceContext, Owner.Creature, -extraManaCost, Owner.Creature, this);
         }
 
         int hitCount = 1 + extraHits;
@@ -184,7 +184,7 @@ public class Mllz : ModCardTemplate
                 NCombatRoom.Instance?.CombatVfxContainer.AddChildSafely(starShiv);
             }
 
-            await DamageCmd.Attack((decimal)damage)
+            await DamageCmd.Attack(damage)
                 .FromCard(this)
                 .Targeting(target)
                 .WithHitFx("vfx/vfx_starry_impact", "4444ff")

@@ -275,9 +275,9 @@ public class Mllzsj : ModCardTemplate
         DynamicVars.Damage.UpgradeValueBy(3); // 8 → 11
 
         // 最大次数从 5 提升至 7
-        var hitCountVar = DynamicVars["MaxHitCount"];
+        var maxHitCountVar = DynamicVars["MaxHitCount"];
         // MaxHitCount only feeds the card text, and 7 matches 1 + UpgradedMaxExtraHits. OnPlay
         // never reads it.
-        hitCountVar.BaseValue = 7;
+        maxHitCountVar.BaseValue = 7;
     }
 }

@@ -40,17 +40,17 @@ public class Mlmlfd : ModCardTemplate
     protected override IEnumerable<DynamicVar> CanonicalVars => new DynamicVar[]
     {
         new DamageVar(_baseDamage, DamageProps.card),
-        ModCardVars.Computed("ManaCost", 2m,
+        ModCardVars.Computed("ManaCost", BaseManaCost,
             (card, target) =>
             {
-                if (card is null) return 2m;
-                int baseCost = 2;
+                if (card is null) return BaseManaCost;
+                int baseCost = BaseManaCost;
                 var owner = card.Owner?.Creature;
                 if (owner is null) return baseCost;
-                int powerAmount = owner.GetPowerAmount<Mlxhtz>();
+                int reduction = owner.GetPowerAmount<Mlxhtz>();
                 // Each Mlxhtz stack lowers the cost by one down to zero, e.g. base 2 with 3 stacks
                 // costs 0.
-                return powerAmount > 0 ? Math.Max(0, baseCost - powerAmount) : baseCost;
+                return reduction > 0 ? Math.Max(0, baseCost - reduction) : baseCost;
             }),
         ModCardVars.Computed("HitCount", 1m,
             (card, target) =>
@@ -118,9 +118,9 @@ public class Mlmlfd : ModCardTemplate
     /// </summary>
     private int GetActualManaCost()
     {
-        int baseCost = 2;
-        int powerAmount = Owner.Creature.GetPowerAmount<Mlxhtz>();
-        return powerAmount > 0 ? Math.Max(0, baseCost - powerAmount) : baseCost;
+        int baseCost = BaseManaCost;
+        int reduction = Owner.Creature.GetPowerAmount<Mlxhtz>();
+        return reduction > 0 ? Math.Max(0, baseCost - reduction) : baseCost;
     }
 
     protected override bool IsPlayable
@@ -128,10 +128,10 @@ public class Mlmlfd : ModCardTemplate
         get
         {
             if (!base.IsPlayable) return false;
-            var powerAmount = Owner.Creature.GetPowerAmount<Mlml>();
+            var currentMana = Owner.Creature.GetPowerAmount<Mlml>();
             int actualCost = GetActualManaCost();
             // Playable only when the owner holds at least as many Mlml stacks as the reduced cost.
-            return powerAmount >= actualCost;
+            return currentMana >= actualCost;
         }
     }
 
@@ -149,10 +149,10 @@ public class Mlmlfd : ModCardTemplate
         ArgumentNullException.ThrowIfNull(cardPlay.Target, "cardPlay.Target");
         
         int actualManaCost = GetActualManaCost();
-        var powerAmount = Owner.Creature.GetPowerAmount<Mlml>();
+        var currentMana = Owner.Creature.GetPowerAmount<Mlml>();
         // Rechecked at play time because the power stacks can change between the playability check
         // and resolution; if short, the card resolves with no cost paid and no hits.
-        if (powerAmount < actualManaCost) return;
+        if (currentMana < actualManaCost) return;
         
         // The cost is paid by applying a negative amount of Mlml, e.g. 3 stacks with cost 2 leaves
         // 1.

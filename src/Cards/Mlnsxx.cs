@@ -122,22 +122,22 @@ private void PlayCastSound()
 {
     await CreatureCmd.TriggerAnim(Owner.Creature, "mfpz", Owner.Character.CastAnimDelay);
     PlayCastSound();
-    var target = NCombatRoom.Instance?.GetCreatureNode(Owner.Creature);
-    if (target != null)
+    var creatureNode = NCombatRoom.Instance?.GetCreatureNode(Owner.Creature);
+    if (creatureNode != null)
     {
         // The effect is only spawned when the owner's creature node is found, so an absent node
         // skips the visuals but not the block.
-        NGaseousImpactVfx? hitVfx = NGaseousImpactVfx.Create(target.VfxSpawnPosition, new Color("ffcc44"));
+        NGaseousImpactVfx? hitVfx = NGaseousImpactVfx.Create(creatureNode.VfxSpawnPosition, new Color("ffcc44"));
         NCombatRoom.Instance?.CombatVfxContainer.AddChildSafely(hitVfx);
         hitVfx = null;
     }
     // Block is granted before the power is applied, so the gain does not depend on Mlszxx.
     await CreatureCmd.GainBlock(Owner.Creature, DynamicVars.Block, cardPlay, false);
     
-    var mkyszxCount = Owner.Creature.GetPowerAmount<EVREVEL.Scripts.Powers.Mlfzjn>();
+    var mlfzjnCount = Owner.Creature.GetPowerAmount<EVREVEL.Scripts.Powers.Mlfzjn>();
     int finalAmount = _szxxAmount;
     // Any stack of Mlfzjn doubles the amount, whatever its size: 3 becomes 6, or 10 after upgrade.
-    if (mkyszxCount >= 1)
+    if (mlfzjnCount >= 1)
     {
         finalAmount = _szxxAmount * 2;
     }
@@ -156,7 +156,7 @@ private void PlayCastSound()
     _szxxAmount = 5;
     // Keeps the displayed "EVREVEL-Bsjs" value equal to the amount OnPlay applies.
     DynamicVars["EVREVEL-Bsjs"].BaseValue = _szxxAmount;
-    DynamicVars.Block.BaseValue = 7;
+    DynamicVars.Block.BaseValue = UpgradedBlock;
 }
 
         

@@ -84,15 +84,15 @@ private const int BaseManaCost = 3;
                     if (card == null)
                         return BaseManaCost;
                     
-                    int actualCost = BaseManaCost;
+                    int baseCost = BaseManaCost;
                     var owner = card.Owner?.Creature;
                     if (owner == null)
-                        return actualCost;
+                        return baseCost;
 
                     int reduction = owner.GetPowerAmount<Mlxhtz>();
                     // Each Mlxhtz stack lowers the cost by one and it never drops below zero: 3
                     // mana with 5 stacks costs 0.
-                    return reduction > 0 ? Math.Max(0, actualCost - reduction) : actualCost;
+                    return reduction > 0 ? Math.Max(0, baseCost - reduction) : baseCost;
                 })
         };
     public override IEnumerable<CardKeyword> CanonicalKeywords => new CardKeyword[]

@@ -61,15 +61,15 @@ namespace EVREVEL.Scripts.Cards
                         if (card == null)
                             return BaseManaCost;
                         
-                        int actualCost = BaseManaCost;
+                        int baseCost = BaseManaCost;
                         var owner = card.Owner?.Creature;
                         if (owner == null)
-                            return actualCost;
+                            return baseCost;
 
                         int reduction = owner.GetPowerAmount<Mlxhtz>();
                         // Each Mlxhtz stack removes one mana, floored at zero: base 2 with 1 stack
                         // costs 1.
-                        return reduction > 0 ? Math.Max(0, actualCost - reduction) : actualCost;
+                        return reduction > 0 ? Math.Max(0, baseCost - reduction) : baseCost;
                     }),
 
                 new CalculationBaseVar(0m),

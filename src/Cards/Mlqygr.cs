@@ -50,14 +50,14 @@ public class Mlqygr() : ModCardTemplate(energyCost, type, rarity, targetType, sh
             // Preview path; with no card or owner the unreduced cost is shown, so the tooltip
             // never goes below the real floor of zero.
             if (card == null) return BaseManaCost;
-            int current = BaseManaCost;
+            int baseCost = BaseManaCost;
             var owner = card.Owner?.Creature;
-            if (owner == null) return current;
+            if (owner == null) return baseCost;
             
             int mlxhtzAmount = owner.GetPowerAmount<Mlxhtz>();
             // Each Mlxhtz stack lowers the cost by one, clamped at zero: with 2 stacks the cost is
             // 3, with 7 it is 0.
-            return mlxhtzAmount > 0 ? Math.Max(0, current - mlxhtzAmount) : current;
+            return mlxhtzAmount > 0 ? Math.Max(0, baseCost - mlxhtzAmount) : baseCost;
         })
     ];
 
@@ -124,8 +124,7 @@ public class Mlqygr() : ModCardTemplate(energyCost, type, rarity, targetType, sh
         await PowerCmd.Apply<Mlml>(choiceContext, Owner.Creature, -actualCost, Owner.Creature, this);
         await CreatureCmd.TriggerAnim(Owner.Creature, "jsbuff", Owner.Character.CastAnimDelay);
         await PowerCmd.Apply<Mlxhtz>(choiceContext, Owner.Creature, TempMlxhtzAmount, Owner.Creature, this);
-        PileType pileType = PileType.Discard;
-        var discardPile = PileTypeExtensions.GetPile(pileType, Owner);
+        var discardPile = PileTypeExtensions.GetPile(PileType.Discard, Owner);
         int cardsToPlay = GetCardsToPlay();
         
         // Take after the shuffle picks a random subset; fewer matching cards than cardsToPlay just

@@ -130,13 +130,13 @@ public class Mlqzzq() : ModCardTemplate(energyCost, type, rarity, targetType, sh
         }
 
         await CreatureCmd.TriggerAnim(Owner.Creature, "Cast", Owner.Character.CastAnimDelay);
-        var createResult = NShivThrowVfx.Create(Owner.Creature, target, Godot.Color.FromHtml("ff69b4"));
-        if (createResult != null)
+        var shivVfx = NShivThrowVfx.Create(Owner.Creature, target, Godot.Color.FromHtml("ff69b4"));
+        if (shivVfx != null)
         {
-            createResult.Scale = new Godot.Vector2(1.5f, 1.5f);
+            shivVfx.Scale = new Godot.Vector2(1.5f, 1.5f);
             if (NCombatRoom.Instance is {} combatRoom)
             {
-                combatRoom.CombatVfxContainer.AddChildSafely(createResult);
+                combatRoom.CombatVfxContainer.AddChildSafely(shivVfx);
             }
         }
 

@@ -61,12 +61,12 @@ namespace EVREVEL.Scripts.Cards
                             // is zero, so only the base damage shows.
                             if (target == null)
                                 return 0m;
-                            var loseict = target.GetPower<Mllxnl>();
-                            int loseictAmount = loseict?.Amount ?? 0;
+                            var bleed = target.GetPower<Mllxnl>();
+                            int bleedAmount = bleed?.Amount ?? 0;
                             // Triangular number of the stacks: 0 stacks gives 0, 1 gives 1, 3
                             // gives 6, 5 gives 15. The multiply happens in int, so very large
                             // stack counts can overflow before the result widens to decimal.
-                            return loseictAmount * (loseictAmount + 1) / 2;
+                            return bleedAmount * (bleedAmount + 1) / 2;
                         })
                 ];
             }
@@ -113,8 +113,7 @@ namespace EVREVEL.Scripts.Cards
                 // never added to the tree.
                 audioPlayer.Finished += () => audioPlayer.QueueFree();
                 
-                var combatRoom = NCombatRoom.Instance;
-                combatRoom?.AddChildSafely(audioPlayer);
+                NCombatRoom.Instance?.AddChildSafely(audioPlayer);
                 
                 audioPlayer.Play();
             }
@@ -145,11 +144,11 @@ namespace EVREVEL.Scripts.Cards
             
             // The power is read before the hit, so the checks for effects and removal use the
             // stack count the damage was built from.
-            var loseictBefore = target.GetPower<Mllxnl>();
-            int loseictAmountBefore = loseictBefore?.Amount ?? 0;
+            var bleedBefore = target.GetPower<Mllxnl>();
+            int bleedAmountBefore = bleedBefore?.Amount ?? 0;
             // Every stack-dependent effect below depends on this flag. With zero or missing
             // stacks, only the thrown blade and the slash play.
-            bool hadLoseict = loseictAmountBefore > 0;
+            bool hadBleed = bleedAmountBefore > 0;
             
             var shivVfx = NShivThrowVfx.Create(Owner.Creature, target, new Color("ff4444"));
             if (shivVfx != null)
@@ -157,16 +156,14 @@ namespace EVREVEL.Scripts.Cards
                 shivVfx.Scale = new Vector2(2f, 2f);
             }
             
-            var combatRoom = NCombatRoom.Instance;
-            combatRoom?.CombatVfxContainer.AddChildSafely(shivVfx);
+            NCombatRoom.Instance?.CombatVfxContainer.AddChildSafely(shivVfx);
             
-            if (hadLoseict)
+            if (hadBleed)
             {
                 var smokyVfx = NSmokyVignetteVfx.Create(new Color("ff4444"), new Color("ff4444"));
                 if (smokyVfx != null)
                 {
-                    var nRun = NRun.Instance;
-                    nRun?.GlobalUi.AddChildSafely(smokyVfx);
+                    NRun.Instance?.GlobalUi.AddChildSafely(smokyVfx);
                 }
                 
                 var targetNode = NCombatRoom.Instance?.GetCreatureNode(target);
@@ -198,7 +195,7 @@ namespace EVREVEL.Scripts.Cards
                 await CreatureCmd.GainBlock(target, blockBeforeAttack, ValueProp.Unpowered, cardPlay);
             }
             
-            if (hadLoseict && target.IsAlive)
+            if (hadBleed && target.IsAlive)
             {
                 var targetNode = NCombatRoom.Instance?.GetCreatureNode(target);
                 if (targetNode != null)
@@ -210,9 +207,9 @@ namespace EVREVEL.Scripts.Cards
             
             // The stored power reference is checked again here, and the debuff is cleared only
             // after the hit and any block restore have resolved.
-            if (loseictBefore != null && loseictBefore.Amount > 0)
+            if (bleedBefore != null && bleedBefore.Amount > 0)
             {
-                await PowerCmd.Remove(loseictBefore);
+                await PowerCmd.Remove(bleedBefore);
             }
         }
 

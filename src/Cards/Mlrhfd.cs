@@ -43,13 +43,13 @@ public class Mlrhfd : ModCardTemplate
             // Without an owning creature there is no mana to read, so the preview shows no bonus.
             if (card?.Owner?.Creature is not { } owner) return 0m;
             var currentMana = owner.GetPowerAmount<Mlml>();
-            var baseManaCost = BaseManaCost;
+            var manaCost = BaseManaCost;
             var reduction = owner.GetPowerAmount<Mlxhtz>();
             // Reduction is clamped so the mana cost never goes below zero, e.g. 5 reduction on a
             // cost of 2 gives 0.
-            if (reduction > 0) baseManaCost = Math.Max(0, BaseManaCost - reduction);
+            if (reduction > 0) manaCost = Math.Max(0, BaseManaCost - reduction);
             // Example: 13 mana with cost 2 leaves 11, which meets the threshold of 10 and doubles.
-            var remaining = currentMana - baseManaCost;
+            var remaining = currentMana - manaCost;
             // Multiplier 1 adds the extra damage on top of the base, so the preview doubles
             // exactly when the mana left after paying is at least DoubleThreshold.
             return remaining < DoubleThreshold ? 0m : 1m;
@@ -58,10 +58,10 @@ public class Mlrhfd : ModCardTemplate
         {
             if (card?.Owner?.Creature is not { } owner) return BaseStrengthLoss;
             var currentMana = owner.GetPowerAmount<Mlml>();
-            var baseManaCost = BaseManaCost;
+            var manaCost = BaseManaCost;
             var reduction = owner.GetPowerAmount<Mlxhtz>();
-            if (reduction > 0) baseManaCost = Math.Max(0, BaseManaCost - reduction);
-            var remaining = currentMana - baseManaCost;
+            if (reduction > 0) manaCost = Math.Max(0, BaseManaCost - reduction);
+            var remaining = currentMana - manaCost;
             // The enhanced strength loss reuses DoubleThreshold, so it is 10 instead of 5; OnPlay
             // uses the same rule and the two must stay in step.
             return remaining < DoubleThreshold ? BaseStrengthLoss : DoubleThreshold;

@@ -120,8 +120,8 @@ public class Mlsj : ModCardTemplate
     /// </summary>
     private int GetActualManaCost()
     {
-        var player = Owner.Creature;
-        var reduceAmount = player.GetPowerAmount<Mlxhtz>();
+        var creature = Owner.Creature;
+        var reduceAmount = creature.GetPowerAmount<Mlxhtz>();
         return reduceAmount > 0 ? Math.Max(0, BaseManaCost - reduceAmount) : BaseManaCost;
     }
     protected override bool IsPlayable

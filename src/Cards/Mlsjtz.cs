@@ -58,7 +58,7 @@ public class Mlsjtz : ModCardTemplate
                 // Each Mlxhtz stack lowers the magic cost by one, floored at zero.
                 return reduceAmount > 0 ? Math.Max(0, manaCost - reduceAmount) : manaCost;
             }),
-        new BsjsVar(2m)
+        new BsjsVar(BaseIncrease)
         
     };
 
@@ -74,8 +74,8 @@ public class Mlsjtz : ModCardTemplate
     /// </summary>
     private int GetActualManaCost()
     {
-        var player = Owner.Creature;
-        var reduceAmount = player.GetPowerAmount<Mlxhtz>();
+        var creature = Owner.Creature;
+        var reduceAmount = creature.GetPowerAmount<Mlxhtz>();
         return reduceAmount > 0 ? Math.Max(0, BaseManaCost - reduceAmount) : BaseManaCost;
     }
 
@@ -94,12 +94,12 @@ public class Mlsjtz : ModCardTemplate
             var handPile = PileType.Hand.GetPile(Owner);
             // Any card in hand carrying the Mlcf keyword blocks this card from being played,
             // whatever the available magic.
-            var hasJinXing = handPile.Cards.Count(card => 
+            var mlcfCount = handPile.Cards.Count(card => 
                 card.CanonicalKeywords != null && card.CanonicalKeywords.Contains(MyKeywords.Mlcf)
             );
             // The hand check runs before the magic check, so a blocked card is unplayable even
             // with enough magic.
-            if (hasJinXing > 0) return false;
+            if (mlcfCount > 0) return false;
             var currentMana = Owner.Creature.GetPowerAmount<Mlml>();
             var actualCost = GetActualManaCost();
             return currentMana >= actualCost;
