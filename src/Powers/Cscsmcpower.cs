@@ -71,13 +71,13 @@ public sealed class Cscsmcpower : ModPowerTemplate
         if (card == null)
             return false;
 
-        var hasCp9x = card.CanonicalKeywords != null &&
+        var hasCanonicalKeyword = card.CanonicalKeywords != null &&
                      card.CanonicalKeywords.Any(k => k == MyKeywords.Cspy || k == MyKeywords.Mlcf);
         
         var hasKeyword = card.Keywords != null &&
                         card.Keywords.Any(k => k == MyKeywords.Cspy || k == MyKeywords.Mlcf);
         
-        return hasCp9x || hasKeyword;
+        return hasCanonicalKeyword || hasKeyword;
     }
 
     private class Data

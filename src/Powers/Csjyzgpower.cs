@@ -63,12 +63,12 @@ public class Csjyzgpower : ModPowerTemplate
         if (card == null)
             return false;
 
-        var hasCp9x = card.CanonicalKeywords != null &&
+        var hasCanonicalKeyword = card.CanonicalKeywords != null &&
                      card.CanonicalKeywords.Any(k => k == MyKeywords.Cspy);
         
         var hasKeyword = card.Keywords != null &&
                         card.Keywords.Any(k => k == MyKeywords.Cspy);
         
-        return hasCp9x || hasKeyword;
+        return hasCanonicalKeyword || hasKeyword;
     }
 }

@@ -122,34 +122,34 @@ public class Mlsxnl : ModPowerTemplate
 
             if (newMaxHp != Owner.MaxHp)
             {
-                int hpDiff = newMaxHp - Owner.MaxHp;
-                if (hpDiff > 0)
+                int maxHpDiff = newMaxHp - Owner.MaxHp;
+                if (maxHpDiff > 0)
                 {
-                    await CreatureCmd.GainMaxHp(Owner, hpDiff);
+                    await CreatureCmd.GainMaxHp(Owner, maxHpDiff);
                 }
-                else if (hpDiff < 0)
+                else if (maxHpDiff < 0)
                 {
                     // Max HP is set before current HP so the later heal or damage sees the new
                     // maximum.
-                    await CreatureCmd.LoseMaxHp(new ThrowingPlayerChoiceContext(), Owner, -hpDiff, false);
+                    await CreatureCmd.LoseMaxHp(new ThrowingPlayerChoiceContext(), Owner, -maxHpDiff, false);
                 }
             }
 
             if (newCurrentHp != Owner.CurrentHp)
             {
-                int healAmount = newCurrentHp - Owner.CurrentHp;
-                if (healAmount > 0)
+                int currentHpDiff = newCurrentHp - Owner.CurrentHp;
+                if (currentHpDiff > 0)
                 {
-                    await CreatureCmd.Heal(Owner, healAmount, true);
+                    await CreatureCmd.Heal(Owner, currentHpDiff, true);
                 }
-                else if (healAmount < 0)
+                else if (currentHpDiff < 0)
                 {
                     // Excess current HP is removed as unblockable, unpowered damage so block and
                     // strength do not change the amount.
                     await CreatureCmd.Damage(
                         new ThrowingPlayerChoiceContext(),
                         Owner,
-                        -healAmount,
+                        -currentHpDiff,
                         ValueProp.Unblockable | ValueProp.Unpowered,
                         null,
                         null);

@@ -39,15 +39,15 @@ public class Mlzytxnl : ModPowerTemplate
     /// </summary>
     public override async Task AfterPlayerTurnStart(PlayerChoiceContext choiceContext, Player player)
     {
-        int val = Amount;
-        if (val > 0)
+        int stacks = Amount;
+        if (stacks > 0)
         {
             // Strength is applied as a negative amount equal to the stack, e.g. 3 stacks give -3
             // Strength.
             await PowerCmd.Apply<StrengthPower>(
                 choiceContext,
                 Owner,
-                -val,
+                -stacks,
                 null,
                 null
             );
@@ -61,7 +61,7 @@ public class Mlzytxnl : ModPowerTemplate
                 NCombatRoom.Instance?.CombatVfxContainer.AddChildSafely(vfx);
             }
             await CreatureCmd.Stun(Owner);
-            // Removal comes last, after the stun, so Amount has already been read into val before
+            // Removal comes last, after the stun, so Amount has already been read into stacks before
             // the power goes away.
             await PowerCmd.Remove(this);
         }

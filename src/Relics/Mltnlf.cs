@@ -72,7 +72,7 @@ public class Mltnlf : ModRelicTemplate
         CardCmd.Upgrade(card, CardPreviewStyle.HorizontalLayout);
         card.SetToFreeThisCombat();
 
-        var cardNode = await CardPileCmd.AddGeneratedCardToCombat(card, PileType.Draw, Owner);
-        CardCmd.PreviewCardPileAdd(cardNode);
+        var addResult = await CardPileCmd.AddGeneratedCardToCombat(card, PileType.Draw, Owner);
+        CardCmd.PreviewCardPileAdd(addResult);
     }
 }

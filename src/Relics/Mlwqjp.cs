@@ -74,7 +74,7 @@ public class Mlwqjp : ModRelicTemplate
         card.SetToFreeThisCombat();
 
         // Goes straight to hand, unlike Mltnlf, which puts its card in the draw pile.
-        var cardNode = await CardPileCmd.AddGeneratedCardToCombat(card, PileType.Hand, Owner);
-        CardCmd.PreviewCardPileAdd(cardNode);
+        var addResult = await CardPileCmd.AddGeneratedCardToCombat(card, PileType.Hand, Owner);
+        CardCmd.PreviewCardPileAdd(addResult);
     }
 }

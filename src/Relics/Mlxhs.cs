@@ -108,8 +108,8 @@ public class Mlxhs : ModRelicTemplate
             // The card is made free before it is added, so the copy placed in the draw pile is
             // already free for the rest of this combat.
             card.SetToFreeThisCombat();
-            var newCard = await CardPileCmd.AddGeneratedCardToCombat(card, PileType.Draw, Owner);
-            CardCmd.PreviewCardPileAdd(newCard);
+            var addResult = await CardPileCmd.AddGeneratedCardToCombat(card, PileType.Draw, Owner);
+            CardCmd.PreviewCardPileAdd(addResult);
         }
     }
 }

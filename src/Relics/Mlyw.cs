@@ -112,8 +112,8 @@ public class Mlyw : ModRelicTemplate
         if (cardPlay.Card.Owner == Owner && cardPlay.Card.CanonicalKeywords != null && cardPlay.Card.CanonicalKeywords.Contains(MyKeywords.Cspy))
             {
                 // Uses the run's Shuffle stream, so each roll advances that stream.
-                var combatRng = Owner.RunState.Rng.Shuffle;
-                var roll = combatRng.NextDouble();
+                var shuffleRng = Owner.RunState.Rng.Shuffle;
+                var roll = shuffleRng.NextDouble();
                 // About a 30% chance per Cspy card the owner plays.
                 bool shouldTrigger = roll < 0.30;
                 
