@@ -46,7 +46,7 @@ public class Mlcjxtnl : ModPowerTemplate
         if (!props.IsPoweredAttack())
             return 1m;
 
-        return 1.5m;
+        return DamageMultiplier;
     }
     public override async Task AfterSideTurnEnd(PlayerChoiceContext choiceContext, CombatSide side, IEnumerable<Creature> participants)
     {

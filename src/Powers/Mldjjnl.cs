@@ -80,7 +80,7 @@ namespace EVREVEL.Scripts.Powers
             await PowerCmd.Apply<Mldjjnl>(
                 choiceContext,
                 Owner,
-                (decimal)-1,
+                -1,
                 Owner,
                 default,
                 false

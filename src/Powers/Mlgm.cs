@@ -47,7 +47,7 @@ namespace EVREVEL.Scripts.Powers
                 int mlgmAmount = Amount;
 
                 // 直接按照本次新增的【弥】层数进行奖励，而非重新读取最新总层数。
-                decimal manaGain = (decimal)mlgmAmount * amount;
+                decimal manaGain = mlgmAmount * amount;
                 if (manaGain > decimal.Zero)
                 {
                     await PowerCmd.Apply<Mlml>(

@@ -46,10 +46,10 @@ public class Mfsnfz : ModRelicTemplate
             // Mlml is applied before the amount is read, so the block includes this turn's gain.
             // With 3 already held, the player ends at 5 and gains 5 block.
             await PowerCmd.Apply<Mlml>(choiceContext, Owner.Creature, DynamicVars["Mlml"].BaseValue, Owner.Creature, null);
-            // 第一步：获取当前魔力能力的等级
+            // 获取当前魔力能力的等级
             int currentMana = Owner.Creature.GetPowerAmount<Mlml>();
 
-            // 第二步：如果魔力大于等于 1，给玩家添加护盾
+            // 如果魔力大于等于 1，给玩家添加护盾
             if (currentMana > 0)
             {
                 // 创建护盾数值包，数值等于当前魔力，类型使用卡牌/能力效果产生的护盾

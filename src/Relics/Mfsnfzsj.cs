@@ -64,7 +64,7 @@ public class Mfsnfzsj : ModRelicTemplate
         if (currentMana > 0)
         {
             // Unpowered, so block modifiers do not scale this amount.
-            var blockVar = new BlockVar((decimal)currentMana, MegaCrit.Sts2.Core.ValueProps.ValueProp.Unpowered);
+            var blockVar = new BlockVar(currentMana, MegaCrit.Sts2.Core.ValueProps.ValueProp.Unpowered);
             
             await CreatureCmd.GainBlock(
                 Owner.Creature,

@@ -54,7 +54,7 @@ public class Mlmfs : ModRelicTemplate
     /// <summary>
     /// Shows 5 during activation. Otherwise it shows count mod 5, e.g. 12 played shows 2.
     /// </summary>
-    public override int DisplayAmount => IsActivating ? 5 : (EVREVEL_CardsPlayed % CardsThreshold);
+    public override int DisplayAmount => IsActivating ? CardsThreshold : (EVREVEL_CardsPlayed % CardsThreshold);
 
     private bool IsActivating
     {
