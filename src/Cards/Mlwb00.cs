@@ -110,20 +110,20 @@ public class Mlwb00 : ModCardTemplate
             Rng rng = Owner.RunState.Rng.Shuffle;
             
             // 复制原列表并洗牌
-            List<KnowledgeDemon.IChoosable> shuffledM = _blessings.ToList();
+            List<KnowledgeDemon.IChoosable> shuffledBlessings = _blessings.ToList();
             // Fisher-Yates shuffle on a copy, so the shared static blessing list keeps its order.
             // The bound i + 1 lets j equal i, which keeps every order equally likely; with 7
             // blessings and a draw count of 2, any pair can come up.
-            for (int i = shuffledM.Count - 1; i > 0; i--)
+            for (int i = shuffledBlessings.Count - 1; i > 0; i--)
             {
                 // Draws from the run's Shuffle stream, so the same run seed and the same sequence
                 // of draws give the same blessings.
                 int j = rng.NextInt(i + 1);
-                (shuffledM[i], shuffledM[j]) = (shuffledM[j], shuffledM[i]);
+                (shuffledBlessings[i], shuffledBlessings[j]) = (shuffledBlessings[j], shuffledBlessings[i]);
             }
             
             // 取前_drawCount张
-            List<KnowledgeDemon.IChoosable> drawnBlessings = shuffledM.Take(_drawCount).ToList();
+            List<KnowledgeDemon.IChoosable> drawnBlessings = shuffledBlessings.Take(_drawCount).ToList();
         List<CardModel> candidateCards = new List<CardModel>();
         // The combat state is checked after the shuffle, so the Shuffle stream advances even when
         // no choice is shown.
@@ -139,8 +139,7 @@ public class Mlwb00 : ModCardTemplate
             if (card != null)
                 candidateCards.Add(card);
         }
-        CardModel? selectedCard = await CardSelectCmd.FromChooseACardScreen(choiceContext, candidateCards, Owner, false);
-        CardModel? chosenCard = selectedCard;
+        CardModel? chosenCard = await CardSelectCmd.FromChooseACardScreen(choiceContext, candidateCards, Owner, false);
         // The chosen card must be cast back to IChoosable to run its effect. A null selection or a
         // card without the interface does nothing.
         KnowledgeDemon.IChoosable? choosable = chosenCard as KnowledgeDemon.IChoosable;

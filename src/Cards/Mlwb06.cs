@@ -54,17 +54,17 @@ public class Mlwb06 : ModCardTemplate, KnowledgeDemon.IChoosable
 
         // An Mlsgsj the player already holds gets +1 attack bonus, which stacks across repeated
         // choices.
-        EVREVEL.Scripts.Relics.Mlsgsj? mfmlsgsj = base.Owner.GetRelic<EVREVEL.Scripts.Relics.Mlsgsj>();
-        if (mfmlsgsj != null)
+        EVREVEL.Scripts.Relics.Mlsgsj? heldMlsgsj = base.Owner.GetRelic<EVREVEL.Scripts.Relics.Mlsgsj>();
+        if (heldMlsgsj != null)
         {
-            mfmlsgsj.AddAttackBonus(1);
+            heldMlsgsj.AddAttackBonus(1);
         }
         else
         {
             // Otherwise the relic is obtained first and then given +1. The null-conditional call
             // skips the bonus if Obtain returns null.
-            Mlsgsj? mfmlsgsj2 = await RelicCmd.Obtain<EVREVEL.Scripts.Relics.Mlsgsj>(base.Owner);
-            mfmlsgsj2?.AddAttackBonus(1);
+            Mlsgsj? obtainedMlsgsj = await RelicCmd.Obtain<EVREVEL.Scripts.Relics.Mlsgsj>(base.Owner);
+            obtainedMlsgsj?.AddAttackBonus(1);
         }
     }
 }

@@ -114,8 +114,7 @@ public class Mlwqdj : ModCardTemplate
     private bool HasMlwqjpRelic()
     {
         // 通过 Owner.GetRelic<T>() 检查玩家是否拥有特定遗物
-        var relic = Owner.GetRelic<Mlwqjp>();
-        return relic != null;
+        return Owner.GetRelic<Mlwqjp>() != null;
     }
     
     private void PlayAttackSound()
@@ -143,36 +142,36 @@ public class Mlwqdj : ModCardTemplate
         var target = cardPlay.Target;
         // The stack count is read before the attack, so curses gained from the hit are not
         // consumed by this play.
-        var power = Owner.Creature.GetPowerAmount<Mlyq>();
+        var curseStacks = Owner.Creature.GetPowerAmount<Mlyq>();
         var hasRelic = HasMlwqjpRelic();
 
         // --- 核心计算逻辑 ---
         int consumeCount;
         // Per-stack damage is the same with or without the relic; only the cap changes.
-        int valueCalc;
+        int damagePerCurse;
         // Without the relic the cap is 4, or 6 upgraded; with it the cap equals the stacks held,
         // so Min below consumes all of them.
         if (hasRelic)
         {
             // 遗物：按实际层数算
-            consumeCount = power; 
+            consumeCount = curseStacks; 
             // 遗物：每层数值4/5
-            valueCalc = IsUpgraded ? 5 : 4; 
+            damagePerCurse = IsUpgraded ? 5 : 4; 
         }
         else
         {
             // 无遗物：卡牌升级前最大4、升级后最大6
             consumeCount = IsUpgraded ? 6 : 4;
             // 无遗物：数值按需求4/5固定不变
-            valueCalc = IsUpgraded ? 5 : 4;
+            damagePerCurse = IsUpgraded ? 5 : 4;
         }
 
         // 实际消耗 = min(实际层数, 卡牌上限)
-        int actualConsume = Math.Min(power, consumeCount);
+        int actualConsume = Math.Min(curseStacks, consumeCount);
         // 本次最终伤害 = 基础伤害 + 单次数值 * 实际消耗层数
-        int bb = IsUpgraded ? 16 : 12;
+        int baseDamage = IsUpgraded ? 16 : 12;
         // 伤害 = 基础伤害 + 额外伤害
-        int damage = bb + ( valueCalc * actualConsume);
+        int damage = baseDamage + ( damagePerCurse * actualConsume);
         
         // 干净的音效调用
         PlayAttackSound();

@@ -71,11 +71,11 @@ public class Mlwxmq : ModCardTemplate
             }),
 
 
-        ModCardVars.Computed("ManaCost", 1m, (card, _) =>
+        ModCardVars.Computed("ManaCost", ManaCost, (card, _) =>
         {
-            if (card == null) return 1;
+            if (card == null) return ManaCost;
             var owner = card.Owner?.Creature;
-            if (owner == null) return 1;
+            if (owner == null) return ManaCost;
 
             int reducePower = owner.GetPowerAmount<Mlxhtz>();
             // Each Mlxhtz stack cuts the cost by 1, floored at 0, so 3 stacks still cost 0, never

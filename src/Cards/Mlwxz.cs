@@ -96,7 +96,7 @@ public class Mlwxz : ModCardTemplate
         PlayAttackSound();
 
         // Store value before death
-        var poisonAmount = cardPlay.Target.GetPowerAmount<Mllxnl>();
+        var bleedAmount = cardPlay.Target.GetPowerAmount<Mllxnl>();
 
         // Create visual effect before dealing damage
         var shivVfx = NShivThrowVfx.Create(Owner.Creature, cardPlay.Target, new Color("ff4444"));
@@ -113,7 +113,7 @@ public class Mlwxz : ModCardTemplate
             .Execute(choiceContext);
 
         // Apply poison equal to mark value (if mark > 0)
-        if (cardPlay.Target.IsAlive && poisonAmount > 0)
+        if (cardPlay.Target.IsAlive && bleedAmount > 0)
         {
             var vignette = NSmokyVignetteVfx.Create(new Color("ff4444"), new Color("ff4444"));
             if (vignette != null)
@@ -130,7 +130,7 @@ public class Mlwxz : ModCardTemplate
 
             // Applies the stack count read before the hit, so a target with 4 stacks gains 4 more,
             // reaching 8 unless the hit changed it.
-            await PowerCmd.Apply<Mllxnl>(choiceContext, cardPlay.Target, poisonAmount, Owner.Creature, this);
+            await PowerCmd.Apply<Mllxnl>(choiceContext, cardPlay.Target, bleedAmount, Owner.Creature, this);
         }
     }
 

@@ -63,7 +63,7 @@ public class Mlxzdj : ModCardTemplate
                 }
                 
                 if (card.IsUpgraded)
-                    return (decimal)(int)((decimal)totalMoveDamage * 1.5m);
+                    return (int)(totalMoveDamage * 1.5m);
                 else
                     return totalMoveDamage;
             }),

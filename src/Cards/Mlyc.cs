@@ -52,11 +52,11 @@ public class Mlyc : ModCardTemplate
         {
             if (!base.IsPlayable) return false;
             // The card cannot be played while any card in hand has the Mlcf keyword.
-            var samePileCount = PileType.Hand.GetPile(Owner).Cards.Count(card =>
+            var mlcfCardCount = PileType.Hand.GetPile(Owner).Cards.Count(card =>
                 card.CanonicalKeywords != null &&
                 card.CanonicalKeywords.Contains(MyKeywords.Mlcf)
             );
-            return samePileCount == 0;
+            return mlcfCardCount == 0;
         }
     }
 

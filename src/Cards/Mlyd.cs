@@ -95,7 +95,7 @@ public class Mlyd : ModCardTemplate
                     baseNumbness *= 2;
                 }
                 
-                return (decimal)baseNumbness;
+                return baseNumbness;
             })
     ];
 
@@ -154,12 +154,12 @@ public class Mlyd : ModCardTemplate
             var discardPile = PileType.Discard.GetPile(player);
             var discardCards = discardPile.Cards;
 
-            int numbnessAmount = 0;
-            numbnessAmount += deckCards.Count(c => c != this && c.CanonicalKeywords != null && c.CanonicalKeywords.Contains(MyKeywords.Mlcf));
-            numbnessAmount += discardCards.Count(c => c.CanonicalKeywords != null && c.CanonicalKeywords.Contains(MyKeywords.Mlcf));
+            int mlcfCount = 0;
+            mlcfCount += deckCards.Count(c => c != this && c.CanonicalKeywords != null && c.CanonicalKeywords.Contains(MyKeywords.Mlcf));
+            mlcfCount += discardCards.Count(c => c.CanonicalKeywords != null && c.CanonicalKeywords.Contains(MyKeywords.Mlcf));
 
             // Zero Mlyq or zero Mlcf cards skips the animation and every application.
-            if (numbnessAmount > 0 && mlyqAmount > 0)
+            if (mlcfCount > 0 && mlyqAmount > 0)
             {
                 // Each application carries the full Mlyq amount; the Mlcf count sets how many
                 // times it is applied, not its size.
@@ -182,7 +182,7 @@ public class Mlyd : ModCardTemplate
                         // Applied one stack at a time rather than as a single total, so each
                         // application is a separate power event; with 5 Mlcf cards and 3 enemies
                         // that is 15 awaited applies.
-                        for(int i = 0; i < numbnessAmount; i++)
+                        for(int i = 0; i < mlcfCount; i++)
                         {
                             await PowerCmd.Apply<Mlmd>(choiceContext, target, finalNumbnessPerTarget, this.Owner.Creature, this);
                         }

@@ -64,7 +64,7 @@ public class Mlyjgy : ModCardTemplate
                     baseGold *= 2;
                 }
                 
-                return (decimal)baseGold;
+                return baseGold;
             })
     ];
 
@@ -106,8 +106,7 @@ public class Mlyjgy : ModCardTemplate
 
         private bool HasMltnlfRelic()
     {
-        var mltnlfRelic = Owner.GetRelic<Mltnlf>();
-        return mltnlfRelic != null;
+        return Owner.GetRelic<Mltnlf>() != null;
     }
 
     protected override async Task OnPlay(PlayerChoiceContext choiceContext, CardPlay cardPlay)

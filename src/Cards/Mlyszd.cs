@@ -96,18 +96,18 @@ namespace EVREVEL.Scripts.Cards
 
             if (audioStream != null)
             {
-                var stopTwinklePlayer = new AudioStreamPlayer
+                var audioPlayer = new AudioStreamPlayer
                 {
                     Stream = audioStream
                 };
                 // The player frees itself when playback finishes, so every play leaves no node
                 // behind.
-                stopTwinklePlayer.Finished += () => stopTwinklePlayer.QueueFree();
+                audioPlayer.Finished += () => audioPlayer.QueueFree();
                 var combatRoom = NCombatRoom.Instance;
                 // With no combat room the player is never added to the tree, and Play will not be
                 // heard.
-                combatRoom?.AddChildSafely(stopTwinklePlayer);
-                stopTwinklePlayer.Play();
+                combatRoom?.AddChildSafely(audioPlayer);
+                audioPlayer.Play();
             }
         }
 
@@ -151,12 +151,12 @@ namespace EVREVEL.Scripts.Cards
             await CreatureCmd.TriggerAnim(Owner.Creature, "Cast", Owner.Character.CastAnimDelay);
 
             PlaySound("res://EVREVEL/sounds/csdcyx.wav");
-            var player = NCombatRoom.Instance?.GetCreatureNode(Owner.Creature);
-            if (player != null)
+            var creatureNode = NCombatRoom.Instance?.GetCreatureNode(Owner.Creature);
+            if (creatureNode != null)
             {
                 // Spawned only when the owner's creature node exists, so it is skipped outside the
                 // combat room.
-                var vfx = NGaseousImpactVfx.Create(player.VfxSpawnPosition, new Color("FFD700"));
+                var vfx = NGaseousImpactVfx.Create(creatureNode.VfxSpawnPosition, new Color("FFD700"));
                 NCombatRoom.Instance?.CombatVfxContainer.AddChildSafely(vfx);
             }
 

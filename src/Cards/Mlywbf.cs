@@ -81,14 +81,14 @@ namespace EVREVEL.Scripts.Cards
             var audioStream = GD.Load<AudioStreamMP3>("res://EVREVEL/sounds/mledsf.mp3");
             if (audioStream != null)
             {
-                var stopTwinklePlayer = new AudioStreamPlayer
+                var audioPlayer = new AudioStreamPlayer
                 {
                     Stream = audioStream
                 };
                 // Freed when finished so that repeated plays do not pile up audio nodes.
-                stopTwinklePlayer.Finished += () => stopTwinklePlayer.QueueFree();
-                NCombatRoom.Instance?.AddChildSafely(stopTwinklePlayer);
-                stopTwinklePlayer.Play();
+                audioPlayer.Finished += () => audioPlayer.QueueFree();
+                NCombatRoom.Instance?.AddChildSafely(audioPlayer);
+                audioPlayer.Play();
             }
         }
 

@@ -39,8 +39,8 @@ public class Mlyzcs :  ModCardTemplate
     private const bool shouldShowInCardLibrary = true;
 
     /// <summary>
-    /// Must stay equal to the literal 8 in the ManaCost computed var, or the card text and the real
-    /// spend will disagree.
+    /// Shared by the ManaCost computed var and the real spend, so the card text and the spend
+    /// agree.
     /// </summary>
     private const int BaseManaCost = 8; // 原费用8
     // Mlnl1减少自身费用
@@ -54,21 +54,20 @@ public class Mlyzcs :  ModCardTemplate
     #region 变量
     protected override IEnumerable<DynamicVar> CanonicalVars => new DynamicVar[]
     {
-        ModCardVars.Computed("ManaCost", 8, (card, _) =>
+        ModCardVars.Computed("ManaCost", BaseManaCost, (card, _) =>
         {
             // Library or preview cards may have no card or owner, so the undiscounted cost of 8 is
             // shown.
-            if (card == null) return 8;
+            if (card == null) return BaseManaCost;
 
-            var baseCost = 8;
             var creature =  card.Owner?.Creature;
-            if (creature == null) return baseCost;
+            if (creature == null) return BaseManaCost;
             // Each Mlxhtz stack cuts the cost by one, floored at 0: 3 stacks gives 5, 10 stacks
             // gives 0.
-            var consumeCount = creature.GetPowerAmount<Mlxhtz>();
-            return consumeCount > 0 
-                ? Math.Max(0, baseCost - consumeCount) 
-                : baseCost;
+            var mlxhtzAmount = creature.GetPowerAmount<Mlxhtz>();
+            return mlxhtzAmount > 0 
+                ? Math.Max(0, BaseManaCost - mlxhtzAmount) 
+                : BaseManaCost;
         }),
         new BsjsVar(1m)
     };
@@ -83,10 +82,10 @@ public class Mlyzcs :  ModCardTemplate
     #region 咔牌消耗逻辑
     private int GetActualManaCost()
     {
-        var consumeCount = Owner.Creature.GetPowerAmount<Mlxhtz>();
+        var mlxhtzAmount = Owner.Creature.GetPowerAmount<Mlxhtz>();
 
-        return consumeCount > 0 
-            ? Math.Max(0, BaseManaCost - consumeCount) 
+        return mlxhtzAmount > 0 
+            ? Math.Max(0, BaseManaCost - mlxhtzAmount) 
             : BaseManaCost;
     }
 
@@ -104,7 +103,7 @@ public class Mlyzcs :  ModCardTemplate
 
             // Any card in hand carrying the Mlcf keyword blocks this card outright, whatever the
             // Mlml count.
-            var kardSkillCout = PileType.Hand
+            var mlcfCardCount = PileType.Hand
                 .GetPile(Owner)
                 .Cards
                 .Count(card =>
@@ -112,12 +111,12 @@ public class Mlyzcs :  ModCardTemplate
                     card.CanonicalKeywords.Contains(MyKeywords.Mlcf)
                 );
 
-            if(kardSkillCout > 0) return false;
+            if(mlcfCardCount > 0) return false;
 
             // The play is only offered when the Mlml stacks cover the discounted cost.
-            var n1l1Amount = Owner.Creature.GetPowerAmount<Mlml>();
+            var mlmlAmount = Owner.Creature.GetPowerAmount<Mlml>();
             var requiredCost = GetActualManaCost();
-            return n1l1Amount >= requiredCost;
+            return mlmlAmount >= requiredCost;
         }
     }
     #endregion
@@ -149,10 +148,10 @@ public class Mlyzcs :  ModCardTemplate
        // Cost and stacks are read again because they may have changed between the playability
        // check and resolution.
        var actualCost = GetActualManaCost();
-       var n1l1Amount = Owner.Creature.GetPowerAmount<Mlml>();
+       var mlmlAmount = Owner.Creature.GetPowerAmount<Mlml>();
 
         // 足够费用才执行
-        if (n1l1Amount >= actualCost)
+        if (mlmlAmount >= actualCost)
         {
             // 扣除梦魇层数
             await PowerCmd.Apply<Mlml>(
@@ -164,10 +163,10 @@ public class Mlyzcs :  ModCardTemplate
             );
 
             // 1. 基础layer_down 1
-            var n1l1Power = Owner.Creature.GetPowerAmount<Mlnl1>();
+            var mlnl1Amount = Owner.Creature.GetPowerAmount<Mlnl1>();
             // One stack is kept in reserve: with 4 Mlnl1 at most 3 can be removed, and with 1 or 0
             // nothing is removed.
-            var calculatedLayerDown = n1l1Power - 1;
+            var calculatedLayerDown = mlnl1Amount - 1;
 
             // 2. 若layer_down>0 → 读变量
             if (calculatedLayerDown > 0)
@@ -196,8 +195,8 @@ public class Mlyzcs :  ModCardTemplate
             var creatureNode = NCombatRoom.Instance?.GetCreatureNode(Owner.Creature);
             if (creatureNode != null)
             {
-                var fireImpactVfx = NGaseousImpactVfx.Create(creatureNode.VfxSpawnPosition, new Color("4444ff"));
-                NCombatRoom.Instance?.CombatVfxContainer.AddChildSafely(fireImpactVfx);
+                var gaseousVfx = NGaseousImpactVfx.Create(creatureNode.VfxSpawnPosition, new Color("4444ff"));
+                NCombatRoom.Instance?.CombatVfxContainer.AddChildSafely(gaseousVfx);
             }
             
             // The animation runs last, after both power changes and the effects are queued.

@@ -92,8 +92,8 @@ public class Mlzbac :  ModCardTemplate
         var creatureNode = NCombatRoom.Instance?.GetCreatureNode(Owner.Creature);
         if (creatureNode != null)
         {
-            var fireImpactVfx = NGaseousImpactVfx.Create(creatureNode.VfxSpawnPosition, new Color("FF69B4"));
-            NCombatRoom.Instance?.CombatVfxContainer.AddChildSafely(fireImpactVfx);
+            var gaseousVfx = NGaseousImpactVfx.Create(creatureNode.VfxSpawnPosition, new Color("FF69B4"));
+            NCombatRoom.Instance?.CombatVfxContainer.AddChildSafely(gaseousVfx);
         }
         // 1. 获取梦月玩家当前妖气值层数
         var yqxhzs = Owner.Creature.GetPowerAmount<Mlyq>();

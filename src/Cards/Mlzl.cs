@@ -46,9 +46,8 @@ public class Mlzl() : ModCardTemplate(energyCost, type, rarity, targetType, shou
                 // Preview fallback when no card instance exists: shows the full base cost of 3
                 // mana.
                 if (card == null) return BaseManaCost;
-                var result = BaseManaCost;
                 var creature = card.Owner?.Creature;
-                if (creature == null) return result;
+                if (creature == null) return BaseManaCost;
                 // Each Mlxhtz stack lowers the mana cost by one, floored at zero; with 5 stacks
                 // the cost becomes 0, not -2.
                 int mlxhtzAmount = creature.GetPowerAmount<Powers.Mlxhtz>();
@@ -79,9 +78,9 @@ public class Mlzl() : ModCardTemplate(energyCost, type, rarity, targetType, shou
 
                 // Previewed heal is the mana left after paying; with 7 Mlml and 1 Mlxhtz the cost
                 // is 2, leaving 5, or 10 with Mlfzjn.
-                int healPerStack = mlmlAmount - actualCost;
+                int baseHeal = mlmlAmount - actualCost;
                 int healMultiplier = creature.HasPower<Mlfzjn>() ? 2 : 1;
-                return healPerStack * healMultiplier;
+                return baseHeal * healMultiplier;
             }
         )
     ];
@@ -176,12 +175,12 @@ public class Mlzl() : ModCardTemplate(energyCost, type, rarity, targetType, shou
             int remainingMl = Owner.Creature.GetPowerAmount<Powers.Mlml>();
 
             // 计算回血（消耗后的麻力剩余数）
-            int healPerStack = remainingMl;
+            int healAmount = remainingMl;
 
             // 如果有多重麻力，回血翻倍
             if (Owner.Creature.HasPower<Mlfzjn>())
             {
-                healPerStack = remainingMl * 2;
+                healAmount = remainingMl * 2;
             }
 
             var room = NCombatRoom.Instance;
@@ -196,7 +195,7 @@ public class Mlzl() : ModCardTemplate(energyCost, type, rarity, targetType, shou
 
 
             // With zero mana left after paying, the heal amount is 0.
-            await CreatureCmd.Heal(Owner.Creature, healPerStack, true);
+            await CreatureCmd.Heal(Owner.Creature, healAmount, true);
         }
     }
 

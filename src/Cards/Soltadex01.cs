@@ -134,13 +134,13 @@ public class Soltadex01 : ModCardTemplate
         var maxHp = target.MaxHp;
         // Rounded up from the max HP read before healing, for example 53 max HP at 25% gives
         // ceil(13.25) = 14 HP, or 19 HP at 35%.
-        var healAmount = (decimal)Math.Ceiling(maxHp * _healPercentage);
+        var healAmount = Math.Ceiling(maxHp * _healPercentage);
 
         // 治疗
         await CreatureCmd.Heal(target, healAmount, true);
 
         // 检查是否满血：治疗后当前血量 >= 治疗前最大血量 = 满血
-        var healedToFull = (decimal)target.CurrentHp >= maxHp;
+        var healedToFull = target.CurrentHp >= maxHp;
 
         if (healedToFull)
         {

@@ -57,7 +57,7 @@ public class Soltadex02 : ModCardTemplate
 
     protected override IEnumerable<DynamicVar> CanonicalVars => new DynamicVar[]
     {
-        new YqxhVar(3),                // 3 Yqxh
+        new YqxhVar(SelfCurseGain),    // 3 Yqxh
         new EnergyVar(_energyGain),    // +3 Energy
     };
 

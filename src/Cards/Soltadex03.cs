@@ -100,14 +100,14 @@ namespace EVREVEL.Scripts.Cards
         // 播放释放音效
         private void PlayCastSound()
         {
-            var torreSound = GD.Load<AudioStreamMP3>("res://EVREVEL/sounds/mlfangyu.mp3");
-            if (torreSound != null)
+            var castSound = GD.Load<AudioStreamMP3>("res://EVREVEL/sounds/mlfangyu.mp3");
+            if (castSound != null)
             {
                 // Each play creates its own player node, which frees itself when the sound
                 // finishes. If no combat room exists, the node is never added to the tree and the
                 // sound may not play.
                 var player = new AudioStreamPlayer();
-                player.Stream = torreSound;
+                player.Stream = castSound;
                 player.Finished += () => player.QueueFree();
                 NCombatRoom.Instance?.AddChildSafely(player);
                 player.Play();
@@ -127,12 +127,12 @@ namespace EVREVEL.Scripts.Cards
             // 卡牌释放音效
             PlayCastSound();
             // 释放特效
-            var cn1 = NCombatRoom.Instance?.GetCreatureNode(target);
-            if (cn1 != null)
+            var targetNode = NCombatRoom.Instance?.GetCreatureNode(target);
+            if (targetNode != null)
             {
                 // The gold impact always plays on the target ally. The pink or blue burst then
                 // shows which branch ran.
-                var impactVfx1 = NGaseousImpactVfx.Create(cn1.VfxSpawnPosition, new Color("FFD700"));
+                var impactVfx1 = NGaseousImpactVfx.Create(targetNode.VfxSpawnPosition, new Color("FFD700"));
                 NCombatRoom.Instance?.CombatVfxContainer.AddChildSafely(impactVfx1);
             }
             
@@ -153,9 +153,9 @@ namespace EVREVEL.Scripts.Cards
                 await PowerCmd.Apply<Mlmmtz>(choiceContext, target, _mlmmtzAmount, Owner.Creature, this);
                 
                 // 反向后的施放特效（魔能印记）
-                if (cn1 != null)
+                if (targetNode != null)
                 {
-                    var impactVfx3 = NGaseousImpactVfx.Create(cn1.VfxSpawnPosition, new Color("FF69B4"));
+                    var impactVfx3 = NGaseousImpactVfx.Create(targetNode.VfxSpawnPosition, new Color("FF69B4"));
                     NCombatRoom.Instance?.CombatVfxContainer.AddChildSafely(impactVfx3);
                 }
                 return;
@@ -180,9 +180,9 @@ namespace EVREVEL.Scripts.Cards
             );
             await PowerCmd.Apply<CoveredPower>(choiceContext, target, 1, Owner.Creature, this);
                 
-            if (cn1 != null)
+            if (targetNode != null)
             {
-                var impactVfx2 = NGaseousImpactVfx.Create(cn1.VfxSpawnPosition, new Color("4488ff"));
+                var impactVfx2 = NGaseousImpactVfx.Create(targetNode.VfxSpawnPosition, new Color("4488ff"));
                 NCombatRoom.Instance?.CombatVfxContainer.AddChildSafely(impactVfx2);
             }
         }
