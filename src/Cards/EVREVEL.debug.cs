@@ -153,7 +153,7 @@ public class Mlkgpb : ModCardTemplate
         new BsjsVar(BaseApplyAmount)
     ];
 
-    public override IEnumerable<CardKeyword> CanonicalKeywords => new[] { MyKeywords.Mltx, MyKeywords.MlJx };
+    public override IEnumerable<CardKeyword> CanonicalKeywords => new[] { MyKeywords.Mltx, MyKeywords.Mljx };
 
     private int GetActualManaCost()
     {

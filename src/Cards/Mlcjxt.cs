@@ -49,7 +49,7 @@ public class Mlcjxt() : ModCardTemplate(energyCost, type, rarity, targetType, sh
 			})
 	];
 
-	public override IEnumerable<CardKeyword> CanonicalKeywords => [MyKeywords.Mltx, MyKeywords.MlJx];
+	public override IEnumerable<CardKeyword> CanonicalKeywords => [MyKeywords.Mltx, MyKeywords.Mljx];
 
 	protected override IEnumerable<MegaCrit.Sts2.Core.HoverTips.IHoverTip> AdditionalHoverTips =>
 	[

@@ -69,7 +69,7 @@ public class Mldjj() : ModCardTemplate(
     ];
 
     public override IEnumerable<CardKeyword> CanonicalKeywords =>
-        [MyKeywords.Mltx, MyKeywords.MlJx];
+        [MyKeywords.Mltx, MyKeywords.Mljx];
 
     protected override IEnumerable<IHoverTip> AdditionalHoverTips =>
     [

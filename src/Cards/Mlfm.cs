@@ -56,7 +56,7 @@ public class Mlfm : ModCardTemplate
     )
     ];
 
-    public override IEnumerable<CardKeyword> CanonicalKeywords => [MyKeywords.Mltx, MyKeywords.MlJx];
+    public override IEnumerable<CardKeyword> CanonicalKeywords => [MyKeywords.Mltx, MyKeywords.Mljx];
 
     private int GetActualManaCost()
     {

@@ -46,7 +46,7 @@ public class Mlfz : ModCardTemplate
         }
     }
     
-    public override IEnumerable<CardKeyword> CanonicalKeywords => [MyKeywords.Mltx, MyKeywords.MlJx];
+    public override IEnumerable<CardKeyword> CanonicalKeywords => [MyKeywords.Mltx, MyKeywords.Mljx];
     
     protected override bool IsPlayable
     {

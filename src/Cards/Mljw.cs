@@ -55,7 +55,7 @@ namespace EVREVEL.Scripts.Cards
         ];
 
         // 关键词和悬停提示
-        public override IEnumerable<CardKeyword> CanonicalKeywords => [MyKeywords.Mltx, MyKeywords.MlJx];
+        public override IEnumerable<CardKeyword> CanonicalKeywords => [MyKeywords.Mltx, MyKeywords.Mljx];
         protected override IEnumerable<IHoverTip> AdditionalHoverTips => [
             HoverTipFactory.FromPower<Mllxnl>() // 灵魂力量悬停提示
         ];

@@ -36,7 +36,7 @@ namespace EVREVEL.Scripts.Cards
         public override IEnumerable<CardKeyword> CanonicalKeywords =>
         [
             MyKeywords.Mltx,
-            MyKeywords.MlJx
+            MyKeywords.Mljx
         ];
 
         /// <summary>

@@ -50,7 +50,7 @@ public class Mlmpfs : ModCardTemplate
         }),
     };
 
-    public override IEnumerable<CardKeyword> CanonicalKeywords => new[] { CardKeyword.Exhaust, CardKeyword.Ethereal, MyKeywords.Mltx, MyKeywords.MlJx };
+    public override IEnumerable<CardKeyword> CanonicalKeywords => new[] { CardKeyword.Exhaust, CardKeyword.Ethereal, MyKeywords.Mltx, MyKeywords.Mljx };
 
     /// <summary>
     /// This flag must stay true, or OnTurnEndInHand below will not run when the turn ends with the

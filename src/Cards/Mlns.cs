@@ -30,7 +30,7 @@ public class Mlns : ModCardTemplate
         ModCardVars.Computed("CurseConsume", 0m, (card, _) => GetCurseConsume(card)),
     };
 
-    public override IEnumerable<CardKeyword> CanonicalKeywords => new[] { MyKeywords.Mltx, MyKeywords.MlJx };
+    public override IEnumerable<CardKeyword> CanonicalKeywords => new[] { MyKeywords.Mltx, MyKeywords.Mljx };
 
     protected override bool IsPlayable
     {

@@ -53,7 +53,7 @@ namespace EVREVEL.Scripts.Cards
             new EVREVEL.Scripts.DynamicVars.BsjsVar(_szxxAmount), new BlockVar(_baseBlock, ValueProp.Move),
         };
         public override IEnumerable<CardKeyword> CanonicalKeywords => new CardKeyword[]{
-            EVREVEL.Scripts.Keywords.MyKeywords.Mltx,EVREVEL.Scripts.Keywords.MyKeywords.MlJx,
+            EVREVEL.Scripts.Keywords.MyKeywords.Mltx,EVREVEL.Scripts.Keywords.MyKeywords.Mljx,
         };
 
         

@@ -63,7 +63,7 @@ public class Mlsjtz : ModCardTemplate
     };
 
 
-    public override IEnumerable<CardKeyword> CanonicalKeywords => new[] { CardKeyword.Exhaust, MyKeywords.Mltx, MyKeywords.MlJx };
+    public override IEnumerable<CardKeyword> CanonicalKeywords => new[] { CardKeyword.Exhaust, MyKeywords.Mltx, MyKeywords.Mljx };
     protected override IEnumerable<IHoverTip> AdditionalHoverTips => new IHoverTip[]
     {
         HoverTipFactory.FromPower<Mlewhh>()

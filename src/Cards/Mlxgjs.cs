@@ -37,7 +37,7 @@ public class Mlxgjs : ModCardTemplate
     /// </summary>
     protected override IEnumerable<DynamicVar> CanonicalVars => [new PowerVar<Mlwxjynl>(_applyAmount)];
     
-    public override IEnumerable<CardKeyword> CanonicalKeywords => [MyKeywords.Mlfl, MyKeywords.MlJx];
+    public override IEnumerable<CardKeyword> CanonicalKeywords => [MyKeywords.Mlfl, MyKeywords.Mljx];
 
     protected override IEnumerable<IHoverTip> AdditionalHoverTips => [
         HoverTipFactory.FromPower<Mlwxjynl>()

@@ -43,7 +43,7 @@ public class Mlyc : ModCardTemplate
     public override IEnumerable<CardKeyword> CanonicalKeywords =>
     [
         MyKeywords.Mltx,
-        MyKeywords.MlJx
+        MyKeywords.Mljx
     ];
 
     protected override bool IsPlayable

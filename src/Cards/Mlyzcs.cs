@@ -75,7 +75,7 @@ public class Mlyzcs :  ModCardTemplate
     public override IEnumerable<CardKeyword> CanonicalKeywords =>
         [
             MyKeywords.Mltx,
-            MyKeywords.MlJx,
+            MyKeywords.Mljx,
         ];
     #endregion
 

@@ -85,7 +85,7 @@ public class Mlzl() : ModCardTemplate(energyCost, type, rarity, targetType, shou
         )
     ];
 
-    public override IEnumerable<CardKeyword> CanonicalKeywords => [MyKeywords.Mltx, MyKeywords.MlJx];
+    public override IEnumerable<CardKeyword> CanonicalKeywords => [MyKeywords.Mltx, MyKeywords.Mljx];
 
     /// <summary>
     /// Needs an owner with a creature; unlike the preview vars it has no null guard.

@@ -26,7 +26,7 @@ public class MyKeywords
     public static CardKeyword Mltx => ModContentRegistry.GetQualifiedKeywordId("EVREVEL", "MLTX").GetModKeywordCardKeyword();
     public static CardKeyword Mlfl => ModContentRegistry.GetQualifiedKeywordId("EVREVEL", "MLFL").GetModKeywordCardKeyword();
     public static CardKeyword Mlcf => ModContentRegistry.GetQualifiedKeywordId("EVREVEL", "MLCF").GetModKeywordCardKeyword();
-    public static CardKeyword MlJx => ModContentRegistry.GetQualifiedKeywordId("EVREVEL", "MLJX").GetModKeywordCardKeyword();
+    public static CardKeyword Mljx => ModContentRegistry.GetQualifiedKeywordId("EVREVEL", "MLJX").GetModKeywordCardKeyword();
     public static CardKeyword Mlzjlx => ModContentRegistry.GetQualifiedKeywordId("EVREVEL", "MLZJLX").GetModKeywordCardKeyword();
     public static CardKeyword Cspy => ModContentRegistry.GetQualifiedKeywordId("EVREVEL", "CSPY").GetModKeywordCardKeyword();
     /// <summary>

@@ -29,7 +29,7 @@ public class StartupTests : GameTest
         Assert.Equal(19, evrevel.RelicPool.AllRelics.Count);
         Assert.Equal(5, evrevel.PotionPool.AllPotions.Count);
 
-        CardKeyword[] keywords = [MyKeywords.Yqtx, MyKeywords.Mltx, MyKeywords.Mlfl, MyKeywords.Mlcf, MyKeywords.MlJx,
+        CardKeyword[] keywords = [MyKeywords.Yqtx, MyKeywords.Mltx, MyKeywords.Mlfl, MyKeywords.Mlcf, MyKeywords.Mljx,
             MyKeywords.Mlzjlx, MyKeywords.Cspy, MyKeywords.Cszzmodified];
         Assert.Equal(8, keywords.Distinct().Count());
         Assert.All(keywords, k => Assert.False(Enum.IsDefined(k)));
